@@ -51,6 +51,17 @@ public class ExamManagerInMain : MonoBehaviour
         height
     }
 
+    /// <summary>
+    /// The four corners, in the clockwise order of one lap.
+    /// </summary>
+    enum Around
+    {
+        TopLeft,
+        TopRight,
+        UnderRight,
+        UnderLeft
+    }
+
 
     bool rainbowFlag;
 

@@ -1,0 +1,125 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// TCP client of the observer's Server. StartClient connects to ipAddress:port; each received
+/// text reaches ClientLog(msg, color) on the main thread, cut after its last '#'.
+/// OnClientStarted and OnClientClosed run on the main thread when the link comes up and goes down.
+/// </summary>
+public class Client : MonoBehaviour
+{
+    protected string ipAddress;
+    [SerializeField] protected int port = 50000;
+
+    protected TcpClient m_Client;
+    protected Action OnClientStarted;
+    protected Action OnClientClosed;
+    private SynchronizationContext main_thread;
+    private readonly object sendLock = new object();
+
+    protected virtual void StartClient()
+    {
+        main_thread = SynchronizationContext.Current;
+        string host = ipAddress;
+        var client = new TcpClient { NoDelay = true };
+        m_Client = client;
+        ClientLog("Connecting to " + host + ":" + port);
+        new Thread(() =>
+        {
+            try
+            {
+                client.Connect(host, port);
+            }
+            catch (Exception e) when (e is SocketException || e is ArgumentException || e is ObjectDisposedException)
+            {
+                main_thread.Post(_ => ClientLog("Connection failed: " + e.Message), null);
+                return;
+            }
+            main_thread.Post(_ =>
+            {
+                ClientLog("Connected");
+                OnClientStarted?.Invoke();
+            }, null);
+            ReceiveLoop(client);
+        }) { IsBackground = true }.Start();
+    }
+
+    private void ReceiveLoop(TcpClient client)
+    {
+        var decoder = Encoding.UTF8.GetDecoder();
+        var buffer = new byte[8192];
+        var chars = new char[8192];
+        var text = new StringBuilder();
+        try
+        {
+            NetworkStream stream = client.GetStream();
+            int n;
+            while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                text.Append(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
+                string all = text.ToString();
+                int end = all.LastIndexOf('#') + 1;
+                text.Remove(0, end);
+                if (end > 0)
+                {
+                    string blocks = all.Substring(0, end);
+                    main_thread.Post(_ => ClientLog(blocks, Color.green), null);
+                }
+            }
+        }
+        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
+        {
+            // The connection was closed from this side.
+        }
+        main_thread.Post(_ =>
+        {
+            client.Close();
+            ClientLog("Disconnected");
+            OnClientClosed?.Invoke();
+        }, null);
+    }
+
+    /// <summary>
+    /// Sends to the observer; before the link is up the message is dropped.
+    /// </summary>
+    protected virtual void SendMessageToServer(string msg)
+    {
+        TcpClient client = m_Client;
+        if (client == null || !client.Connected)
+        {
+            return;
+        }
+        byte[] bytes = Encoding.UTF8.GetBytes(msg);
+        try
+        {
+            lock (sendLock)
+            {
+                client.GetStream().Write(bytes, 0, bytes.Length);
+            }
+        }
+        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
+        {
+            ClientLog("Send failed: " + e.Message);
+        }
+    }
+
+    protected virtual void ClientLog(string msg)
+    {
+        Debug.Log("[Client] " + msg);
+    }
+
+    /// <summary>
+    /// Received text, on the main thread; subclasses read the blocks.
+    /// </summary>
+    protected virtual void ClientLog(string msg, Color color)
+    {
+    }
+
+    private void OnDestroy()
+    {
+        m_Client?.Close();
+    }
+}

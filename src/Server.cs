@@ -1,0 +1,163 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// TCP server for one player. StartServer binds ipAddress:port; each received text is handed to
+/// ServerLog(msg, color) on the main thread, cut after its last '#' so no block arrives split.
+/// "Close" from the player ends that connection.
+/// </summary>
+public class Server : MonoBehaviour
+{
+    protected string ipAddress;
+    [SerializeField] protected int port = 50000;
+
+    protected TcpListener m_Server;
+    protected TcpClient m_Client;
+    private SynchronizationContext main_thread;
+    private readonly object sendLock = new object();
+
+    protected virtual void StartServer()
+    {
+        main_thread = SynchronizationContext.Current;
+        m_Server = new TcpListener(IPAddress.Parse(ipAddress), port);
+        m_Server.Start();
+        ServerLog("Server started on " + ipAddress + ":" + port);
+        var listener = m_Server;
+        new Thread(() => AcceptLoop(listener)) { IsBackground = true }.Start();
+    }
+
+    private void AcceptLoop(TcpListener listener)
+    {
+        try
+        {
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                // One player at a time; a second one is turned away while the first is linked.
+                if (m_Client != null)
+                {
+                    client.Close();
+                    continue;
+                }
+                client.NoDelay = true;
+                m_Client = client;
+                main_thread.Post(_ => ServerLog("Client connected: " + ClientIPAddress()), null);
+                ReceiveLoop(client);
+            }
+        }
+        catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
+        {
+            // The listener was stopped by CloseServer.
+        }
+    }
+
+    private void ReceiveLoop(TcpClient client)
+    {
+        var decoder = Encoding.UTF8.GetDecoder();
+        var buffer = new byte[8192];
+        var chars = new char[8192];
+        var text = new StringBuilder();
+        try
+        {
+            NetworkStream stream = client.GetStream();
+            int n;
+            while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                text.Append(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
+                string all = text.ToString();
+                int end = all.LastIndexOf('#') + 1;
+                text.Remove(0, end);
+                if (end > 0)
+                {
+                    string blocks = all.Substring(0, end);
+                    main_thread.Post(_ => ServerLog(blocks, Color.green), null);
+                }
+                if (text.ToString() == "Close")
+                {
+                    break;
+                }
+            }
+        }
+        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
+        {
+            // The connection was closed from this side.
+        }
+        main_thread.Post(_ => { if (m_Client == client) CloseClientConnection(); }, null);
+    }
+
+    /// <summary>
+    /// Sends to the linked player; with nobody linked the message is dropped.
+    /// </summary>
+    protected virtual void SendMessageToClient(string msg)
+    {
+        TcpClient client = m_Client;
+        if (client == null || !client.Connected)
+        {
+            return;
+        }
+        byte[] bytes = Encoding.UTF8.GetBytes(msg);
+        try
+        {
+            lock (sendLock)
+            {
+                client.GetStream().Write(bytes, 0, bytes.Length);
+            }
+        }
+        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
+        {
+            ServerLog("Send failed: " + e.Message);
+        }
+    }
+
+    protected virtual void CloseClientConnection()
+    {
+        if (m_Client != null)
+        {
+            m_Client.Close();
+            m_Client = null;
+            ServerLog("Client connection closed");
+        }
+    }
+
+    protected virtual void CloseServer()
+    {
+        CloseClientConnection();
+        if (m_Server != null)
+        {
+            m_Server.Stop();
+            m_Server = null;
+            ServerLog("Server closed");
+        }
+    }
+
+    protected virtual string ClientIPAddress()
+    {
+        TcpClient client = m_Client;
+        if (client == null || !(client.Client.RemoteEndPoint is IPEndPoint endPoint))
+        {
+            return "None";
+        }
+        return endPoint.Address.ToString();
+    }
+
+    protected virtual void ServerLog(string msg)
+    {
+        Debug.Log("[Server] " + msg);
+    }
+
+    /// <summary>
+    /// Received text, on the main thread; subclasses read the blocks.
+    /// </summary>
+    protected virtual void ServerLog(string msg, Color color)
+    {
+    }
+
+    private void OnDestroy()
+    {
+        CloseServer();
+    }
+}

@@ -1,0 +1,52 @@
+/*
+ * ptyserial.c - a plain stand-in of a serial port's modem lines for running
+ * the scripts under Mono on Linux, where the serial device is a
+ * pseudo-terminal (socat). Loaded with LD_PRELOAD into the mono process, like
+ * winpath.c.
+ *
+ * Why: Mono 6.8's SerialPort.Open always sets the RTS line (and DTR when
+ * DtrEnable), reading the lines first with ioctl(TIOCMGET). A pty has no
+ * modem lines, so the kernel answers ENOTTY and Open throws
+ * "IOException: Inappropriate ioctl for device". Here the modem-line
+ * requests (TIOCMGET/TIOCMSET/TIOCMBIS/TIOCMBIC) that fail that way on a
+ * terminal succeed instead, reporting no lines set; every other call is
+ * passed through untouched.
+ */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <errno.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
+#include <termios.h>
+#include <unistd.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+static int is_modem_request(unsigned long req)
+{
+    return req == TIOCMGET || req == TIOCMSET || req == TIOCMBIS || req == TIOCMBIC;
+}
+
+EXPORT int ioctl(int fd, unsigned long req, ...)
+{
+    static int (*next_ioctl)(int, unsigned long, ...);
+    va_list ap;
+    va_start(ap, req);
+    void *arg = va_arg(ap, void *);
+    va_end(ap);
+    if (next_ioctl == NULL)
+        next_ioctl = (int (*)(int, unsigned long, ...))dlsym(RTLD_NEXT, "ioctl");
+
+    int r = next_ioctl(fd, req, arg);
+    if (r == -1 && is_modem_request(req) && (errno == ENOTTY || errno == EINVAL)) {
+        int saved = errno;
+        if (isatty(fd)) {
+            if (req == TIOCMGET && arg != NULL)
+                *(int *)arg = 0;
+            errno = saved;
+            return 0;
+        }
+        errno = saved;
+    }
+    return r;
+}
