@@ -2,15 +2,24 @@
 // scripts' real components, as the scene files would, then runs the engine stand-in's loop
 // on the commands typed on standard input (see README).
 using System;
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 static class Program
 {
+    /// <summary>
+    /// Ends the process at once, as the player does on quit, even while a script's worker
+    /// thread is still blocked in a native call (a serial port probe, say).
+    /// </summary>
+    [DllImport("libc")]
+    static extern void _exit(int status);
+
     static void Main()
     {
         Player.AddScene("Title", Scenes.TitleScene);
         Player.AddScene("Main", Scenes.MainScene);
         Player.Run(Console.In);
-        Environment.Exit(0);
+        Console.Out.Flush();
+        _exit(0);
     }
 }

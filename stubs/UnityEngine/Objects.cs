@@ -207,14 +207,14 @@ namespace UnityEngine
             parentField.children.Insert(Math.Min(index, parentField.children.Count), this);
         }
 
-        internal override string Describe() =>
+        internal override string Describe() => localPosition == Vector3.zero && localScale == Vector3.one ? null :
             string.Format("position={0} localPosition={1} localScale={2}", position, localPosition, localScale);
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta = new Vector2(100, 100);
-        internal override string Describe() => base.Describe() + " sizeDelta=" + sizeDelta;
+        internal override string Describe() => base.Describe() == null ? null : base.Describe() + " sizeDelta=" + sizeDelta;
     }
 
     public class Behaviour : Component

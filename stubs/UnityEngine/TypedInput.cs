@@ -46,8 +46,12 @@ namespace UnityEngine
                     default: Console.WriteLine("[input] unknown command: " + w[0]); break;
                 }
             }
+            catch (Rejected e) { Console.WriteLine("[input] " + e.Message); }
             catch (Exception e) { Debug.LogException(e); }
         }
+
+        /// <summary>An input the user could not have given: no such object, or one hidden or covered.</summary>
+        sealed class Rejected : Exception { public Rejected(string message) : base(message) { } }
 
         /// <summary>Takes the leading NAME off rest and finds its active object.</summary>
         static GameObject Target(ref string rest)
@@ -66,12 +70,12 @@ namespace UnityEngine
                 rest = parts.Length > 1 ? parts[1] : "";
             }
             GameObject go = Player.FindObject(name, false);
-            if (go == null) throw new ArgumentException("no active object named " + name);
+            if (go == null) throw new Rejected("no active object named " + name);
             Canvas own = go.transform.GetComponentsInParent<Canvas>().FirstOrDefault();
-            if (own != null && !own.enabled) throw new ArgumentException(name + " is on a hidden canvas");
+            if (own != null && !own.enabled) throw new Rejected(name + " is on a hidden canvas");
             Canvas cover = Player.LiveComponents().OfType<Canvas>().FirstOrDefault(c =>
                 c.enabled && c != own && c.GetComponent<UI.Image>() != null && c.sortingOrder > (own == null ? 0 : own.sortingOrder));
-            if (cover != null) throw new ArgumentException(name + " is covered by " + cover.name);
+            if (cover != null) throw new Rejected(name + " is covered by " + cover.name);
             return go;
         }
 
