@@ -12,5 +12,5 @@ cp "$here"/stubs/EyeMoTMouse/bin/Debug/EyeMoTMouse.exe "$dir"/EyeMoTMouse/
 cp "$here"/stubs/GraidingCard_Wpf/bin/Debug/GraidingCard_Wpf.exe "$dir"/GraidingCard_Wpf/
 ln -sf "$(command -v ffmpeg)" "$dir"/Game_Data/StreamingAssets/ffmpeg/ffmpeg.exe
 cd "$dir"
-export MONO_IOMAP=all LD_PRELOAD="$dir/libwin32.so"
+export MONO_IOMAP=all LD_PRELOAD="$dir/libwin32.so" PATH="$here/stubs/ping:$PATH"
 exec mono Game.exe

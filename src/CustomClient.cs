@@ -164,7 +164,7 @@ public class CustomClient : Client
     }
     void Start()
     {
-
+        StartCoroutine(SetGraidingCard());
     }
     IEnumerator SetGraidingCard()
     {

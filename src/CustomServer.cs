@@ -236,6 +236,7 @@ public class CustomServer : Server
     IEnumerator SetGraidingCard()
     {
         yield return new WaitForSeconds(1);
+        plain_graidingCard_Tex = _graidingCardCreater.CreateGradingCard(plane_card_SightValue);
     }
     void Init_ExtendUIToggle()
     {
@@ -506,8 +507,7 @@ public class CustomServer : Server
                 //---------------- Man--------------------->
                 string str = string.Format("Card@{0}@{1}@", 6, Card_type) + '#';
                 CustomSendMessageToClient(str);
-                // plain_graidingCard_Tex is never assigned in this class, so this side gets
-                // whatever texture value it holds.
+                // The plain texture is made once in SetGraidingCard.
                 graidingCardObj[0].texture = plain_graidingCard_Tex;
                 graidingCardObj[1].texture = _graidingCardCreater.CreateGradingCard(card_SightValue[Card_type]);
             }

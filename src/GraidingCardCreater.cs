@@ -80,6 +80,8 @@ public class GraidingCardCreater : MonoBehaviour
 
     void Awake()
     {
+        // One row for the display the card is drawn on: [0] is its diagonal in inches.
+        datalist = new List<double[]> { new double[] { display_inchi } };
         screen_dpi = Screen.dpi;
         Debug.Log("ScreenDPI:" + screen_dpi.ToString());
 
@@ -167,8 +169,7 @@ public class GraidingCardCreater : MonoBehaviour
     {
         graidingCard_cpmm = SightToCardStripesCalc(sight);
 
-        // Needs datalist filled with at least one row; it is never set here, so this line throws
-        // until something assigns it.
+        // datalist's display row, filled in Awake, scales the card.
         float pow = (float)(datalist[0][0] / display_inchi);
 
         float x = (float)grading_value;//判定カードの大きさ

@@ -8,7 +8,8 @@ using UnityEngine;
 /// <summary>
 /// TCP server for one player. StartServer binds ipAddress:port; each received text is handed to
 /// ServerLog(msg, color) on the main thread, cut after its last '#' so no block arrives split.
-/// "Close" from the player ends that connection.
+/// "Close" from the player ends that connection; a player that just goes away stays the linked
+/// one (its address is still known to the link check) until another player connects.
 /// </summary>
 public class Server : MonoBehaviour
 {
@@ -17,6 +18,7 @@ public class Server : MonoBehaviour
 
     protected TcpListener m_Server;
     protected TcpClient m_Client;
+    private string clientAddress;
     private SynchronizationContext main_thread;
     private readonly object sendLock = new object();
 
@@ -34,16 +36,12 @@ public class Server : MonoBehaviour
     {
         try
         {
+            // One player at a time: the next one is taken once the last one's connection ends.
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                // One player at a time; a second one is turned away while the first is linked.
-                if (m_Client != null)
-                {
-                    client.Close();
-                    continue;
-                }
                 client.NoDelay = true;
+                clientAddress = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
                 m_Client = client;
                 main_thread.Post(_ => ServerLog("Client connected: " + ClientIPAddress()), null);
                 ReceiveLoop(client);
@@ -78,6 +76,7 @@ public class Server : MonoBehaviour
                 }
                 if (text.ToString() == "Close")
                 {
+                    main_thread.Post(_ => { if (m_Client == client) CloseClientConnection(); }, null);
                     break;
                 }
             }
@@ -86,7 +85,6 @@ public class Server : MonoBehaviour
         {
             // The connection was closed from this side.
         }
-        main_thread.Post(_ => { if (m_Client == client) CloseClientConnection(); }, null);
     }
 
     /// <summary>
@@ -134,14 +132,12 @@ public class Server : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The linked player's address, kept from when it connected; "None" with no player.
+    /// </summary>
     protected virtual string ClientIPAddress()
     {
-        TcpClient client = m_Client;
-        if (client == null || !(client.Client.RemoteEndPoint is IPEndPoint endPoint))
-        {
-            return "None";
-        }
-        return endPoint.Address.ToString();
+        return m_Client == null ? "None" : clientAddress;
     }
 
     protected virtual void ServerLog(string msg)

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 
 /// <summary>
 /// Runs the program as a user does: ./play.sh in a new app folder, commands typed on its
@@ -10,15 +12,30 @@ using System.Text;
 class App
 {
     public static readonly string Repo = FindRepo();
-    public readonly string Folder = Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N"));
+    public readonly string Folder;
     readonly StringBuilder output = new StringBuilder();
     Process process;
+    static readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
+
+    /// <summary>Ends every program a test left running (after a failure), with its helpers.</summary>
+    public static void KillAll()
+    {
+        foreach (Process p in started) if (!p.HasExited) p.Kill();
+        started.Clear();
+        Process.Start("pkill", "-f EyeMoTMouse.exe|GraidingCard_Wpf.exe").WaitForExit();
+    }
 
     static string FindRepo()
     {
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         while (!File.Exists(Path.Combine(dir, "play.sh"))) dir = Path.GetDirectoryName(dir);
         return dir;
+    }
+
+    /// <summary>A new app folder, or an earlier one to start the program again in it.</summary>
+    public App(string folder = null)
+    {
+        Folder = folder ?? Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N"));
     }
 
     public string Output { get { lock (output) return output.ToString(); } }
@@ -31,6 +48,7 @@ class App
             UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
         };
         process = Process.Start(info);
+        started.Add(process);
         process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
         process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
         process.BeginOutputReadLine();
@@ -43,6 +61,40 @@ class App
         foreach (string c in commands) process.StandardInput.WriteLine(c);
         process.StandardInput.Flush();
         return this;
+    }
+
+    /// <summary>Waits until the output holds a match of the pattern; returns its first group (or the match).</summary>
+    public string WaitFor(string pattern, int seconds = 60)
+    {
+        for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
+        {
+            Match m = Regex.Match(Output, pattern);
+            if (m.Success) return m.Groups.Count > 1 ? m.Groups[1].Value : m.Value;
+        }
+        throw new TimeoutException("no \"" + pattern + "\" in:\n" + Output);
+    }
+
+    /// <summary>What `show NAME` prints for the object and its children.</summary>
+    public string Show(string name)
+    {
+        int from = Output.Length;
+        string mark = "end-" + Guid.NewGuid().ToString("N");
+        Type("show " + name, "show " + mark);
+        WaitFor(mark + " not found");
+        string after = Output.Substring(from);
+        return after.Substring(0, after.IndexOf("[show] " + mark));
+    }
+
+    /// <summary>Shows the object once a second until what it shows holds the text (or time is up).</summary>
+    public string ShowUntil(string name, string text, int seconds = 30)
+    {
+        string shown = Show(name);
+        for (int i = 0; i < seconds && !shown.Contains(text); i++)
+        {
+            Type("wait 1");
+            shown = Show(name);
+        }
+        return shown;
     }
 
     /// <summary>Types the commands and quit, then waits for the program to end.</summary>

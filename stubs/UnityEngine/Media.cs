@@ -99,6 +99,14 @@ namespace UnityEngine
         }
 
         static int Byte(float f) => (int)Math.Round(Mathf.Clamp01(f) * 255);
+
+        /// <summary>A short checksum of the pixels, so `show` tells pictures apart.</summary>
+        internal string Digest()
+        {
+            uint h = 2166136261;
+            foreach (Color c in pixels) h = (h ^ (uint)(Byte(c.r) << 24 | Byte(c.g) << 16 | Byte(c.b) << 8 | Byte(c.a))) * 16777619;
+            return h.ToString("x8");
+        }
     }
 
     public class RenderTexture : Texture

@@ -230,6 +230,6 @@ namespace UnityEngine
                 Player.EnabledChanged(this);
             }
         }
-        internal override string Describe() => enabled ? null : "enabled=False";
+        internal override string Describe() => enabled ? null : GetType().Name + " enabled=False";
     }
 }

@@ -38,7 +38,7 @@ namespace UnityEngine
                     case "up": Up(); break;
                     case "enter": Enter(Target(ref rest)); break;
                     case "exit": Exit(); break;
-                    case "type": Control<Component>(ref rest, c => SetText(c, rest)); break;
+                    case "type": Control<Selectable>(ref rest, c => SetText(c, rest)); break;
                     case "select": Control<Selectable>(ref rest, c => Select(c, rest)); break;
                     case "slide": Control<Slider>(ref rest, s => s.value = float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "toggle": Control<Toggle>(ref rest, t => t.isOn = rest == "" ? !t.isOn : rest == "on"); break;
@@ -93,7 +93,7 @@ namespace UnityEngine
             Input.mousePosition = new Vector3(p[0], p[1], 0);
         }
 
-        static void SetText(Component c, string text)
+        static void SetText(Selectable c, string text)
         {
             if (c is InputField f) f.text = text;
             else if (c is TMP_InputField t) t.text = text;

@@ -89,7 +89,7 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        internal override string Describe() => base.Describe() + " texture=" + (texture == null ? "None" : texture.width + "x" + texture.height + " " + texture.name);
+        internal override string Describe() => base.Describe() + " texture=" + (texture == null ? "None" : texture.width + "x" + texture.height + (texture is Texture2D t ? " #" + t.Digest() : ""));
     }
 
     public class Text : MaskableGraphic
