@@ -83,7 +83,7 @@ static partial class Scenes
             Picture("Card_Palette_Color", cards[3].transform), Button("Card_Palette_Open", colour));
 
         // Gaze trace: on/off slider, time, width and colour.
-        Slider enable = Slider("GazeTrace_Enable", gaze, 0, 1, 0);
+        Slider enable = Slider("GazeTrace_Enable", gaze, 0, 1, 1);
         var enableScript = Script<EnableSlider_Management>(enable.gameObject,
             "enable_Slider", enable, "enable_Txt", Tmp("GazeTrace_Enable_Text", gaze));
         enable.onValueChanged.AddPersistentListener(enableScript.Slider_ValueChange);

@@ -129,7 +129,17 @@ public class OptionManager : MonoBehaviour
         });
     }
 
+    /// <summary>
+    /// Puts back the defaults that the loads below fall back to; each change is saved by its
+    /// own listener.
+    /// </summary>
     private void Reset_of_Number() {
+        backGround_button[0].onClick.Invoke();
+        card_button[1].onClick.Invoke();
+        gazeTraceEnable_Slider.value = 0;
+        gazeTraceTime_Slider.value = 3;
+        gazeTraceWidth_Slider.value = 5;
+        gazeTraceColor_Dropdown.value = 1;
     }
 
     private void Init_BackGroundButton() {

@@ -102,6 +102,12 @@ class App
     {
         if (process == null) Start();
         Type(commands).Type("quit");
+        return Ended();
+    }
+
+    /// <summary>Waits for the program to end by itself.</summary>
+    public string Ended()
+    {
         if (!process.WaitForExit(120000)) { process.Kill(); throw new TimeoutException(Output); }
         process.WaitForExit();
         return Output;

@@ -263,18 +263,20 @@ namespace UnityEngine
         public WWW(string url, WWWForm form)
         {
             this.url = url;
+            if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            {
+                try { data = File.ReadAllBytes(url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring(7) : url); }
+                catch (Exception e) { errorText = e.Message; }
+                done = true;
+                return;
+            }
             Task.Run(async () =>
             {
                 try
                 {
-                    if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
-                    {
-                        HttpResponseMessage r = form == null ? await http.GetAsync(url) : await http.PostAsync(url, new FormUrlEncodedContent(form.fields));
-                        if (r.IsSuccessStatusCode) data = await r.Content.ReadAsByteArrayAsync();
-                        else errorText = (int)r.StatusCode + " " + r.ReasonPhrase;
-                    }
-                    else
-                        data = File.ReadAllBytes(url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring(7) : url);
+                    HttpResponseMessage r = form == null ? await http.GetAsync(url) : await http.PostAsync(url, new FormUrlEncodedContent(form.fields));
+                    if (r.IsSuccessStatusCode) data = await r.Content.ReadAsByteArrayAsync();
+                    else errorText = (int)r.StatusCode + " " + r.ReasonPhrase;
                 }
                 catch (Exception e) { errorText = (e.InnerException ?? e).Message; }
                 done = true;
