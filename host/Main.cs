@@ -44,6 +44,8 @@ static partial class Scenes
         GameObject serverUi = Go("Server_UI", ui);
         Transform s = serverUi.transform;
         Button("Gaze_Button", s).tag = "exe_awake";
+        // Asks the gaze-mouse helper (kept from Title) for the eye distance.
+        Button("PosZ_Button", ui, () => Object.FindObjectOfType<Exe_Awake>().getEyePosZ());
         GameObject gazePanel = Go("Gaze_Plot_Panel", s);
         Button gazeButton = Button("Gaze_Plot_Button", gazePanel.transform);
         Label("Gaze_Plot_Label", gazeButton.transform, "Start");

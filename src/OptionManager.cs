@@ -343,9 +343,10 @@ public class OptionManager : MonoBehaviour
         gazeTraceTime_Slider.value = SaveGame.Load<float>(timeKey, 3);
         gazeTraceWidth_Slider.value = SaveGame.Load<float>(widthKey, 5);
         gazeTraceColor_Dropdown.value = SaveGame.Load<int>(colorKey, 1);
-        // Set explicitly because the listener does not run when the loaded width equals the
-        // slider's current value.
+        // Set explicitly because the listener does not run when the loaded width or on/off
+        // equals the slider's current value.
         GazeTrace_Width = gazeTraceWidth_Slider.value;
+        GazeTrace_Flag = gazeTraceEnable_Slider.value != 0;
         // The caption colour is set for the same reason.
         gazeTraceColor_Dropdown.captionImage.color = color[gazeTraceColor_Dropdown.value];
     }

@@ -10,7 +10,7 @@ public class LinkTests : System.IDisposable
     public void Dispose() => App.KillAll();
 
     /// <summary>Both go to Main; the observer starts its server, the player types its address and starts.</summary>
-    static (App observer, App player) Link(string observerFolder = null)
+    internal static (App observer, App player) Link(string observerFolder = null)
     {
         App observer = new App(observerFolder).Start(), player = new App().Start();
         foreach (App app in new[] { observer, player }) app.Type("wait 1", "click Licence_Yes", "click Someone_Button");

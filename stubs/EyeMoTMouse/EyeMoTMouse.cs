@@ -29,7 +29,7 @@ internal static class EyeMoTMouse
 
     private static readonly object logLock = new object();
     private static readonly string logPath =
-        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EyeMoTMouse.log");
+        Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location.Replace('\\', '/')), "EyeMoTMouse.log");
     private static readonly int pid = Process.GetCurrentProcess().Id;
     private static volatile GazePoint current;
 

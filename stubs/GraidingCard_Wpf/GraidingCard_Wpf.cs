@@ -23,7 +23,7 @@ internal static class GraidingCard_Wpf
 {
     private static readonly string[] ColourNames = { "White", "Blue", "Red", "Green", "Black" };
     private static readonly string logPath =
-        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GraidingCard_Wpf.log");
+        Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location.Replace('\\', '/')), "GraidingCard_Wpf.log");
     private static readonly int pid = Process.GetCurrentProcess().Id;
     private static readonly Stopwatch clock = Stopwatch.StartNew();
 

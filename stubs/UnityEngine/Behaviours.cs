@@ -92,9 +92,8 @@ namespace UnityEngine
 
     public static class Application
     {
-        static string dataPathField;
         /// <summary>The data folder, "Game_Data" in the current directory, as in a Windows build.</summary>
-        public static string dataPath => dataPathField ?? (dataPathField = Path.Combine(Directory.GetCurrentDirectory(), "Game_Data"));
+        public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "Game_Data");
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath => Path.Combine(Path.GetDirectoryName(dataPath), "PersistentData");
         public static void Quit() => Player.quitRequested = true;
