@@ -13,4 +13,6 @@ cp "$here"/stubs/GraidingCard_Wpf/bin/Debug/GraidingCard_Wpf.exe "$dir"/Graiding
 ln -sf "$(command -v ffmpeg)" "$dir"/Game_Data/StreamingAssets/ffmpeg/ffmpeg.exe
 cd "$dir"
 export MONO_IOMAP=all LD_PRELOAD="$dir/libwin32.so" PATH="$here/stubs/ping:$PATH"
-exec mono Game.exe
+# An X display for the recorder's screen copy: a virtual one (Xvfb) of the screen's size unless one is set.
+if [ -n "${DISPLAY:-}" ]; then exec mono Game.exe; fi
+exec xvfb-run -n $(( $$ % 900 + 100 )) -s "-screen 0 ${SCREEN_WIDTH:-1920}x${SCREEN_HEIGHT:-1080}x24" mono Game.exe

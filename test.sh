@@ -3,4 +3,4 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build Game.slnx -v q -nologo
-mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/Tests.dll "$@"
+MONO_IOMAP=all mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/Tests.dll "$@"

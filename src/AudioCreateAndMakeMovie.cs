@@ -374,7 +374,8 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         }
 
         await m_stream.WriteAsync(bytesData, 0, bytesData.Length);
-        audio_async_end++;
+        // Writes end on pool threads, several at once, so the count goes up atomically.
+        Interlocked.Increment(ref audio_async_end);
 
     }
 
@@ -439,9 +440,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         Byte[] dataString = System.Text.Encoding.UTF8.GetBytes("data");
         m_stream.Write(dataString, 0, 4);
 
-        // Uses 126 rather than the 44-byte header size, so this field is 82 bytes less than the
-        // actual sample data.
-        Byte[] subChunk2 = BitConverter.GetBytes(m_stream.Length - 126);
+        Byte[] subChunk2 = BitConverter.GetBytes(m_stream.Length - m_headerSize);
         m_stream.Write(subChunk2, 0, 4);
 
 

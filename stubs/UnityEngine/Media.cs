@@ -176,6 +176,7 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Keeps its clip and state; the audio thread mixes what it plays (there is no sound device).</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -184,11 +185,39 @@ namespace UnityEngine
         bool playing;
         float startedAt;
         string lastOneShot;
+        readonly List<KeyValuePair<AudioClip, float>> shots = new List<KeyValuePair<AudioClip, float>>();
 
         public bool isPlaying => playing && clip != null && (loop || Time.time - startedAt < clip.length);
         public void Play() { playing = clip != null; startedAt = Time.time; }
         public void Stop() => playing = false;
-        public void PlayOneShot(AudioClip shot) { if (shot != null) lastOneShot = shot.name; }
+        public void PlayOneShot(AudioClip shot)
+        {
+            if (shot == null) return;
+            lastOneShot = shot.name;
+            lock (shots) shots.Add(new KeyValuePair<AudioClip, float>(shot, Time.time));
+        }
+
+        /// <summary>Adds what plays from time t on to a block of stereo frames at 44.1 kHz.</summary>
+        internal void MixInto(float[] block, float t)
+        {
+            if (isPlaying) Mix(block, clip, t - startedAt, loop);
+            lock (shots)
+            {
+                shots.RemoveAll(s => t - s.Value > s.Key.length);
+                foreach (var s in shots) Mix(block, s.Key, t - s.Value, false);
+            }
+        }
+
+        void Mix(float[] block, AudioClip c, float since, bool looped)
+        {
+            for (int i = 0; i < block.Length / 2; i++)
+            {
+                long frame = (long)((since + i / 44100f) * c.frequency);
+                if (looped && c.samples > 0) frame %= c.samples;
+                if (frame < 0 || frame >= c.samples) continue;
+                for (int ch = 0; ch < 2; ch++) block[2 * i + ch] += volume * c.data[frame * c.channels + ch % c.channels];
+            }
+        }
 
         internal override string Describe() =>
             "AudioSource clip=" + (clip == null ? "None" : clip.name) + " isPlaying=" + isPlaying + (lastOneShot == null ? "" : " lastOneShot=" + lastOneShot);

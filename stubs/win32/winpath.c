@@ -1,8 +1,8 @@
 /*
  * winpath.c - a plain stand-in of Windows path handling for running the
  * scripts under Mono on Linux. Loaded with LD_PRELOAD into the mono process,
- * it wraps libc's file-open calls so that native code (libgdiplus saving a
- * PNG, Mono's serial port) accepts the Windows paths the scripts build, as
+ * it wraps libc's file-open (and access) calls so that native code (libgdiplus saving a
+ * PNG, Mono's serial port, ffmpeg) accepts the Windows paths the scripts build, as
  * MONO_IOMAP does for managed code. Rule: a path holding a backslash loses a
  * leading "\\.\" and has every backslash turned into '/'; any other path
  * passes through untouched.
@@ -153,6 +153,16 @@ EXPORT FILE *fopen64(const char *path, const char *mode)
     NEXT(fopen64);
     const char *m = map_path(path);
     FILE *r = next_fopen64(m, mode);
+    unmap_path(path, m);
+    return r;
+}
+
+/* ffmpeg looks for its numbered input frames with access() before it opens them. */
+EXPORT int access(const char *path, int mode)
+{
+    NEXT(access);
+    const char *m = map_path(path);
+    int r = next_access(m, mode);
     unmap_path(path, m);
     return r;
 }
