@@ -220,7 +220,7 @@ static partial class Scenes
         var slide = Script<CloseObjectButton>(menu.gameObject,
             "rt", interactionButtons.GetComponent<RectTransform>(),
             "image", menu.GetComponent<Image>(),
-            "sprite", Arts("Menu_Close", "Menu_Open"));
+            "sprite", Arts("Menu_Open", "Menu_Close"));
         menu.onClick.AddPersistentListener(() => slide.ObjectMove(300));
         GameObject sphere = Go("Sphere");
         sphere.AddComponent<TrailRenderer>();

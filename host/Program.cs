@@ -16,6 +16,9 @@ static class Program
 
     static void Main()
     {
+        // The scripts park pool threads in blocking reads (serial probes, helper output), so the
+        // pool starts wide enough that their short tasks do not wait behind those.
+        System.Threading.ThreadPool.SetMinThreads(32, 32);
         Player.AddScene("Title", Scenes.TitleScene);
         Player.AddScene("Main", Scenes.MainScene);
         Player.Run(Console.In);

@@ -88,6 +88,16 @@ static partial class Scenes
             "enable_Slider", enable, "enable_Txt", Tmp("GazeTrace_Enable_Text", gaze));
         enable.onValueChanged.AddPersistentListener(enableScript.Slider_ValueChange);
 
+        // Colour list: its items colour their swatch after their names.
+        TMP_Dropdown traceColor = Dropdown("GazeTrace_Color", gaze);
+        GameObject template = Go("Template", traceColor.transform, false);
+        Transform item = Add<Toggle>("Item", template.transform).transform;
+        Picture("Item Background", item);
+        Tmp("Item Label", item);
+        Picture("Item Swatch", item);
+        item.gameObject.AddComponent<GazeTraceDropdownITem>();
+        traceColor.template = template.GetComponent<RectTransform>();
+
         GameObject dialog = Go("Default_Dialog", options, false);
         Button("Default_Cancel", dialog.transform);
         Button("Default_Reset", dialog.transform);
@@ -100,7 +110,7 @@ static partial class Scenes
             "defalt_dialog_Panel", dialog,
             "backGround_button", backgrounds,
             "card_button", cards,
-            "gazeTraceColor_Dropdown", Dropdown("GazeTrace_Color", gaze),
+            "gazeTraceColor_Dropdown", traceColor,
             "gazeTraceTime_Slider", Slider("GazeTrace_Time", gaze, 0, 1, 0),
             "gazeTraceTime_Btn", new[] { Button("GazeTrace_Time_Minus", gaze), Button("GazeTrace_Time_Plus", gaze) },
             "gazeTraceTime_Text", Tmp("GazeTrace_Time_Text", gaze),

@@ -481,7 +481,13 @@ public class CustomClient : Client
             string[] messages = msg.Split(wordSepChar);
             _GM.ReceivebackGroundColorData(messages);
         }
-        if (msg.Contains("DropDown"))
+        // The observer's check carries all its values; the player answers with its own, and the
+        // observer resends the slots that differ.
+        if (msg.Contains("DropDown_Check"))
+        {
+            _IM.IntractionDropDownValue_CheckSend();
+        }
+        else if (msg.Contains("DropDown"))
         {
             string[] messages = msg.Split(wordSepChar);
             _IM.IntractionDropdownValue_Mirror(int.Parse(messages[1]), int.Parse(messages[2]), int.Parse(messages[3]));

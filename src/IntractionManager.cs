@@ -1147,7 +1147,14 @@ public class IntractionManager : MonoBehaviour
         }
 
         s += blockSepChar.ToString();
-        _CS.CustomSendMessageToClient_Method(s);
+        if (_CC.m_clientFlag)
+        {
+            _CC.CustomSendMessageToServer_Method(s);
+        }
+        else
+        {
+            _CS.CustomSendMessageToClient_Method(s);
+        }
     }
 
     public IEnumerator IntractionDropDownValue_CheckRecive(String data)

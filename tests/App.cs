@@ -22,7 +22,7 @@ class App
     {
         foreach (Process p in started) if (!p.HasExited) p.Kill();
         started.Clear();
-        Process.Start("pkill", "-f EyeMoTMouse.exe|GraidingCard_Wpf.exe").WaitForExit();
+        Process.Start("pkill", "-f \"mono Game.exe|EyeMoTMouse.exe|GraidingCard_Wpf.exe\"").WaitForExit();
     }
 
     static string FindRepo()

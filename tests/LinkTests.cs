@@ -10,9 +10,9 @@ public class LinkTests : System.IDisposable
     public void Dispose() => App.KillAll();
 
     /// <summary>Both go to Main; the observer starts its server, the player types its address and starts.</summary>
-    internal static (App observer, App player) Link(string observerFolder = null)
+    internal static (App observer, App player) Link(string observerFolder = null, string playerFolder = null)
     {
-        App observer = new App(observerFolder).Start(), player = new App().Start();
+        App observer = new App(observerFolder).Start(), player = new App(playerFolder).Start();
         foreach (App app in new[] { observer, player }) app.Type("wait 1", "click Licence_Yes", "click Someone_Button");
         observer.WaitFor("Scenes: Replaced, Main");
         observer.Type("wait 1", "click StartServer_Button");
@@ -83,8 +83,9 @@ public class LinkTests : System.IDisposable
     public void BackgroundColourReachesThePlayerAndIsKept()
     {
         var (observer, player) = Link();
-        observer.Type("wait 1", "click Game_Background_1", "wait 1");
-        player.Type("wait 2");
+        observer.Type("wait 1", "click Game_Background_1");
+        Assert.Contains("backgroundColor=RGBA(0.000, 0.000, 0.000, 1.000)", observer.Show("\"Main Camera\""));
+        player.Type("wait 1");
         Assert.Contains("backgroundColor=RGBA(0.000, 0.000, 0.000, 1.000)", player.Show("\"Main Camera\""));
         player.Run();
         observer.Run();

@@ -2,7 +2,7 @@
 //   click NAME | click | click X Y     key KEY          mouse X Y | drag X Y
 //   down NAME | up                     enter NAME | exit
 //   type NAME TEXT   select NAME INDEX|TEXT   slide NAME VALUE   toggle NAME [on|off]
-//   show NAME   wait SECONDS   frames N   quit
+//   show NAME (or Cursor)   wait SECONDS   frames N   quit
 // A NAME with spaces is written in double quotes; "Parent/Child" names a child.
 using System;
 using System.Globalization;
@@ -69,7 +69,7 @@ namespace UnityEngine
                 name = parts[0];
                 rest = parts.Length > 1 ? parts[1] : "";
             }
-            GameObject go = Player.FindObject(name, false);
+            GameObject go = Player.FindPath(name, false);
             if (go == null) throw new Rejected("no active object named " + name);
             Canvas own = go.transform.GetComponentsInParent<Canvas>().FirstOrDefault();
             if (own != null && !own.enabled) throw new Rejected(name + " is on a hidden canvas");
@@ -101,7 +101,11 @@ namespace UnityEngine
 
         static void Select(Selectable c, string value)
         {
-            if (c is TMP_Dropdown t) t.value = int.TryParse(value, out int i) ? i : t.options.FindIndex(o => o.text == value);
+            if (c is TMP_Dropdown t)
+            {
+                t.value = int.TryParse(value, out int i) ? i : t.options.FindIndex(o => o.text == value);
+                t.Hide();
+            }
             else if (c is Dropdown d) d.value = int.TryParse(value, out int j) ? j : d.options.FindIndex(o => o.text == value);
         }
 
@@ -111,6 +115,7 @@ namespace UnityEngine
             {
                 if (s is Button b) b.onClick.Invoke();
                 else if (s is Toggle t) t.isOn = !t.isOn;
+                else if (s is TMP_Dropdown d) d.Show();
             });
         }
 
@@ -189,7 +194,12 @@ namespace UnityEngine
         static void Show(string name)
         {
             if (name.StartsWith("\"")) name = name.Trim('"');
-            GameObject go = Player.FindObject(name, true);
+            if (name == "Cursor")
+            {
+                Console.WriteLine("[show] Cursor visible=" + Cursor.visible);
+                return;
+            }
+            GameObject go = Player.FindPath(name, true);
             if (go == null)
             {
                 var mixer = Player.Assets.OfType<Audio.AudioMixer>().FirstOrDefault(a => a.name == name);

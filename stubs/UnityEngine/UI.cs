@@ -252,6 +252,9 @@ namespace TMPro
 
         TMP_Text caption;
         Image captionImageField;
+        /// <summary>The list shown on a click: a copy of the template with one copy of its Toggle item per option.</summary>
+        public RectTransform template;
+        GameObject list;
         public TMP_Text captionText => Child(ref caption, "Label");
         public Image captionImage => Child(ref captionImageField, "Image");
         public void AddOptions(List<string> list) => AddOptions(list.Select(s => new OptionData(s)).ToList());
@@ -263,6 +266,34 @@ namespace TMPro
         }
 
         internal override string Describe() => base.Describe() + " caption=\"" + captionText.text + "\"";
+
+        /// <summary>Opens the list: items named "Item i: text", as the engine names them; picking one closes it.</summary>
+        public void Show()
+        {
+            if (template == null || list != null) return;
+            list = Object.Instantiate(template.gameObject);
+            list.name = "Dropdown List";
+            list.transform.SetParent(transform, false);
+            list.SetActive(true);
+            Toggle item = list.GetComponentsInChildren<Toggle>(true)[0];
+            for (int i = 0; i < options.Count; i++)
+            {
+                int index = i;
+                Toggle copy = Object.Instantiate(item);
+                copy.name = "Item " + i + ": " + options[i].text;
+                copy.transform.SetParent(item.transform.parent, false);
+                copy.gameObject.SetActive(true);
+                copy.GetComponentInChildren<TMP_Text>().text = options[i].text;
+                copy.onValueChanged.AddListener(_ => { value = index; Hide(); });
+            }
+            item.gameObject.SetActive(false);
+        }
+
+        public void Hide()
+        {
+            if (list != null) Object.Destroy(list);
+            list = null;
+        }
     }
 
     public class TMP_InputField : Selectable
