@@ -13,6 +13,12 @@ cp "$here"/stubs/GraidingCard_Wpf/bin/Debug/GraidingCard_Wpf.exe "$dir"/Graiding
 ln -sf "$(command -v ffmpeg)" "$dir"/Game_Data/StreamingAssets/ffmpeg/ffmpeg.exe
 cd "$dir"
 export MONO_IOMAP=all LD_PRELOAD="$dir/libwin32.so" PATH="$here/stubs/ping:$PATH"
-# An X display for the recorder's screen copy: a virtual one (Xvfb) of the screen's size unless one is set.
+# An X display for the recorder's screen copy: a virtual one (Xvfb, on a free display number it
+# picks itself) of the screen's size, unless one is set; it ends with the program.
 if [ -n "${DISPLAY:-}" ]; then exec mono Game.exe; fi
-exec xvfb-run -n $(( $$ % 900 + 100 )) -s "-screen 0 ${SCREEN_WIDTH:-1920}x${SCREEN_HEIGHT:-1080}x24" mono Game.exe
+fifo=$(mktemp -u) && mkfifo "$fifo"
+Xvfb -displayfd 3 -nolisten tcp -screen 0 "${SCREEN_WIDTH:-1920}x${SCREEN_HEIGHT:-1080}x24" 3>"$fifo" >/dev/null 2>&1 &
+xvfb=$!
+read -r display < "$fifo"; rm -f "$fifo"
+trap 'kill $xvfb 2>/dev/null' EXIT
+DISPLAY=:$display mono Game.exe

@@ -17,19 +17,12 @@ class App
     Process process;
     static readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
 
-    /// <summary>Ends every program a test left running (after a failure), with its helpers.</summary>
+    /// <summary>Ends every program a test left running (after a failure), with its helpers and display.</summary>
     public static void KillAll()
     {
-        foreach (Process p in started) if (!p.HasExited) p.Kill();
-        started.Clear();
         Process.Start("pkill", "-f \"mono Game.exe|EyeMoTMouse.exe|GraidingCard_Wpf.exe\"").WaitForExit();
-    }
-
-    static string FindRepo()
-    {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(dir, "play.sh"))) dir = Path.GetDirectoryName(dir);
-        return dir;
+        foreach (Process p in started) if (!p.WaitForExit(5000)) p.Kill();
+        started.Clear();
     }
 
     /// <summary>A new app folder, or an earlier one to start the program again in it.</summary>

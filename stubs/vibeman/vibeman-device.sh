@@ -3,7 +3,7 @@
 # serial line.
 set -u
 if [ "$VIBEMAN_MODE" = beta1 ]; then
-  while sleep 0.1; do printf '512,498,505,510,499,501\r\n'; done &
+  while sleep 0.1; do printf '512,498,505,510,499,501\r\n' 2>/dev/null || break; done &
 fi
 while IFS= read -r line; do
   line=${line%$'\r'}
