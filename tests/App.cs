@@ -25,6 +25,13 @@ class App
         started.Clear();
     }
 
+    static string FindRepo()
+    {
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "play.sh"))) dir = Path.GetDirectoryName(dir);
+        return dir;
+    }
+
     /// <summary>A new app folder, or an earlier one to start the program again in it.</summary>
     public App(string folder = null)
     {

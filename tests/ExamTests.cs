@@ -23,7 +23,7 @@ public class ExamTests : IDisposable
         app.Type("frames 480");
         Assert.Contains("lastOneShot=Exam", app.Show("Exam_Sound"));
         app.Type("frames 1670");
-        string rainbow = Regex.Match(app.Show("Exam_Canvas"), @"Exam_\w+ active=True inHierarchy=True(\n\[show\]  .*|\n\[show\] Exam_Canvas/Exam_\w+/.*)*").Value;
+        string rainbow = Regex.Match(app.Show("Exam_Canvas"), @"Exam_Canvas/(Exam_\w+) active=True inHierarchy=True(\n\[show\]  .*|\n\[show\] Exam_Canvas/\1/.*)*").Value;
         Assert.Contains("Image enabled=False", rainbow);
         Assert.DoesNotMatch(@"RawImage enabled=True color=RGBA\((0.000, 0.000, 1.000|1.000, 0.000, 0.000), 1.000\)", rainbow);
 

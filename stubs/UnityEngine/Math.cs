@@ -76,7 +76,8 @@ namespace UnityEngine
             return EulerRad(ex * d, ey * d, ez * d);
         }
 
-        [Obsolete] public static Quaternion EulerAngles(float ex, float ey, float ez) => EulerRad(ex, ey, ez);
+        /// <summary>Angles in radians (obsolete in the engine, called by Image_Rotation).</summary>
+        public static Quaternion EulerAngles(float ex, float ey, float ez) => EulerRad(ex, ey, ez);
 
         static Quaternion EulerRad(float ex, float ey, float ez)
         {
