@@ -49,31 +49,7 @@ public class Client : MonoBehaviour
 
     private void ReceiveLoop(TcpClient client)
     {
-        var decoder = Encoding.UTF8.GetDecoder();
-        var buffer = new byte[8192];
-        var chars = new char[8192];
-        var text = new StringBuilder();
-        try
-        {
-            NetworkStream stream = client.GetStream();
-            int n;
-            while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-            {
-                text.Append(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
-                string all = text.ToString();
-                int end = all.LastIndexOf('#') + 1;
-                text.Remove(0, end);
-                if (end > 0)
-                {
-                    string blocks = all.Substring(0, end);
-                    main_thread.Post(_ => ClientLog(blocks, Color.green), null);
-                }
-            }
-        }
-        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
-        {
-            // The connection was closed from this side.
-        }
+        Server.ReadBlocks(client, blocks => main_thread.Post(_ => ClientLog(blocks, Color.green), null), tail => false);
         main_thread.Post(_ =>
         {
             client.Close();

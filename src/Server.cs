@@ -55,6 +55,19 @@ public class Server : MonoBehaviour
 
     private void ReceiveLoop(TcpClient client)
     {
+        string rest = ReadBlocks(client, blocks => main_thread.Post(_ => ServerLog(blocks, Color.green), null), tail => tail == "Close");
+        if (rest == "Close")
+        {
+            main_thread.Post(_ => { if (m_Client == client) CloseClientConnection(); }, null);
+        }
+    }
+
+    /// <summary>
+    /// Reads the connection until it ends or its unended text is one that stop accepts (returned
+    /// then); each read hands on the text up to its last '#', so no block arrives split.
+    /// </summary>
+    internal static string ReadBlocks(TcpClient client, Action<string> deliver, Func<string, bool> stop)
+    {
         var decoder = Encoding.UTF8.GetDecoder();
         var buffer = new byte[8192];
         var chars = new char[8192];
@@ -71,12 +84,10 @@ public class Server : MonoBehaviour
                 text.Remove(0, end);
                 if (end > 0)
                 {
-                    string blocks = all.Substring(0, end);
-                    main_thread.Post(_ => ServerLog(blocks, Color.green), null);
+                    deliver(all.Substring(0, end));
                 }
-                if (text.ToString() == "Close")
+                if (stop(text.ToString()))
                 {
-                    main_thread.Post(_ => { if (m_Client == client) CloseClientConnection(); }, null);
                     break;
                 }
             }
@@ -85,6 +96,7 @@ public class Server : MonoBehaviour
         {
             // The connection was closed from this side.
         }
+        return text.ToString();
     }
 
     /// <summary>
