@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using UnityEngine;
 
@@ -63,22 +62,10 @@ public class Client : MonoBehaviour
     /// </summary>
     protected virtual void SendMessageToServer(string msg)
     {
-        TcpClient client = m_Client;
-        if (client == null || !client.Connected)
+        string failure = Server.Write(m_Client, sendLock, msg);
+        if (failure != null)
         {
-            return;
-        }
-        byte[] bytes = Encoding.UTF8.GetBytes(msg);
-        try
-        {
-            lock (sendLock)
-            {
-                client.GetStream().Write(bytes, 0, bytes.Length);
-            }
-        }
-        catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
-        {
-            ClientLog("Send failed: " + e.Message);
+            ClientLog("Send failed: " + failure);
         }
     }
 

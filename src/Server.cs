@@ -104,22 +104,35 @@ public class Server : MonoBehaviour
     /// </summary>
     protected virtual void SendMessageToClient(string msg)
     {
-        TcpClient client = m_Client;
+        string failure = Write(m_Client, sendLock, msg);
+        if (failure != null)
+        {
+            ServerLog("Send failed: " + failure);
+        }
+    }
+
+    /// <summary>
+    /// Writes the text to a connected client, one writer at a time; null when it was written or
+    /// nobody is connected, else why it failed.
+    /// </summary>
+    internal static string Write(TcpClient client, object gate, string msg)
+    {
         if (client == null || !client.Connected)
         {
-            return;
+            return null;
         }
         byte[] bytes = Encoding.UTF8.GetBytes(msg);
         try
         {
-            lock (sendLock)
+            lock (gate)
             {
                 client.GetStream().Write(bytes, 0, bytes.Length);
             }
+            return null;
         }
         catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is InvalidOperationException)
         {
-            ServerLog("Send failed: " + e.Message);
+            return e.Message;
         }
     }
 

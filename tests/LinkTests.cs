@@ -30,7 +30,7 @@ public class LinkTests : System.IDisposable
     {
         var (observer, player) = Link();
         player.Type("wait 1");
-        Assert.Matches(@"IP Address Observer:([0-9.]+), Observed:[0-9.]+", observer.Show("IP_Text"));
+        Assert.Matches(@"IP Address Observer:([0-9.]+), Observed:[0-9.]+", observer.ShowUntil("IP_Text", "Observed:", 10));
         Assert.Contains("[show] Client_UI active=False", player.Show("Client_UI"));
         player.Run();
         observer.Run();
