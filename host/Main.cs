@@ -114,10 +114,12 @@ static partial class Scenes
             clientFollow[i].gameObject.AddComponent<Mouse_Over_Time>();
             foreach (var card in new[] { serverCards[i], serverFollow[i], clientCards[i], clientFollow[i] }) card.transform.localPosition = at;
         }
-        var time1 = clientCards[0].gameObject.AddComponent<Mouse_OnTime1>();
+        // The dwell counters sit on objects without a collider, so only their Update counts; the
+        // cards' pointer enter and exit drive them.
+        var time1 = Go("Card_Time_1").AddComponent<Mouse_OnTime1>();
         Hook(clientCards[0].gameObject, EventTriggerType.PointerEnter, () => time1.Change_flag(true));
         Hook(clientCards[0].gameObject, EventTriggerType.PointerExit, () => time1.Change_flag(false));
-        var time2 = clientCards[1].gameObject.AddComponent<Mouse_OnTime2>();
+        var time2 = Go("Card_Time_2").AddComponent<Mouse_OnTime2>();
         Hook(clientCards[1].gameObject, EventTriggerType.PointerEnter, () => time2.Change_flag(true));
         Hook(clientCards[1].gameObject, EventTriggerType.PointerExit, () => time2.Change_flag(false));
         Set(server, "graidingCardObj", serverCards);
@@ -129,8 +131,9 @@ static partial class Scenes
         Set(server, "Client_UI", clientUi);
         GameObject clientImages = Go("Client_Interaction_Images", cards);
         Set(client, "m_StartClientButton", Button("StartClient_Button", c));
-        Set(client, "m_ExitClientButton", Button("ExitClient_Button", c));
-        Set(client, "m_SendCloseButton", Button("SendClose_Button", c));
+        // Close and exit stay on screen once the link is up and Client_UI is hidden.
+        Set(client, "m_ExitClientButton", Button("ExitClient_Button", ui));
+        Set(client, "m_SendCloseButton", Button("SendClose_Button", ui));
         Set(client, "m_IPInputField", Add<InputField>("IP_Input", c));
         Set(client, "Server_UI", serverUi);
         Set(client, "Client_UI", clientUi);

@@ -70,8 +70,8 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     private const int CAPTUREBLT = 1073741824;//0x40000000
 
     /// <summary>
-    /// Static so a second StartManager call while recording is ignored; reset in Awake, not in
-    /// EndManager.
+    /// Static so a second StartManager call while recording is ignored; reset in Awake and once
+    /// the movie has been made, not in EndManager.
     /// </summary>
     public static bool use_recording_flag = false;
 
@@ -932,6 +932,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         StopCoroutine(cor);
         _canvas.SetActive(false);//TimerView
         CreateRecord_Flag = false;
+        use_recording_flag = false;
 
         if (Directory.Exists(delete_dir))
         {

@@ -77,9 +77,11 @@ public class ColorPaletteManager : MonoBehaviour
         Init_SliderComponent();
         Init_ButtonComponent();
 
-        // Replaying the saved swatches reassigns colorPalette, so after this the current colour is
-        // the last saved swatch, not the one loaded above.
+        // Replaying the saved swatches reassigns colorPalette, so the colour loaded above is put
+        // back as the current one afterwards.
+        var latestColorPalette = colorPalette;
         Init_ColorPaletteArray();
+        colorPalette = latestColorPalette;
     }
 
     private void Init_Slider()

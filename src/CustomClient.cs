@@ -461,7 +461,16 @@ public class CustomClient : Client
             CharactorObj_Image[image_Num].GetComponent<RectTransform>().SetAsLastSibling();
             CharactorObj_Image[image_Num].transform.position = new Vector3(Target_x, Target_y, 90.0f);
         }
-        if (msg.Contains("Size"))
+        // Large and Small send a step, applied as on the observer.
+        if (msg.Contains("SizeUp"))
+        {
+            CharactorObj_Image[int.Parse(msg.Split(wordSepChar)[1])].transform.localScale *= 1.5f;
+        }
+        else if (msg.Contains("SizeDown"))
+        {
+            CharactorObj_Image[int.Parse(msg.Split(wordSepChar)[1])].transform.localScale /= 1.5f;
+        }
+        else if (msg.Contains("Size"))
         {
             int image_Num;
             float image_Value;

@@ -252,7 +252,7 @@ public class CustomServer : Server
     /// Polls every 100 ms, but only after the server has started. About every 3 s (30 ticks of 0.1)
     /// it sends "Output" and waits 2 s for any reply. If none arrives, the pin turns red and a ping
     /// check runs, and the pin turns green again only if that check reports 1. The loop never
-    /// exits, so it keeps running for the object's whole lifetime.
+    /// exits; once the server is closed it only waits.
     /// </summary>
     async void CheckConnectionState()
     {
@@ -448,6 +448,8 @@ public class CustomServer : Server
             m_StartGazeButton.GetComponentInChildren<Text>().text = "Stop";
 
             GazeView gazeView = FindObjectOfType<GazeView>();
+            // Init sets playDate, which names both the CSV and the movie.
+            gazeView.Init();
             if (Record.isOn)
             {
                 // The movie name comes from GazeView.playDate, so gazeView must exist.
@@ -460,7 +462,6 @@ public class CustomServer : Server
             Percent2_txt.text = "";
             gazeView.hm_canvas.SetActive(false);
             gazeView.line_canvas.SetActive(false);
-            gazeView.Init();
             timer = 0;
         }
         else if (Gaze_on == 1)
@@ -685,6 +686,7 @@ public class CustomServer : Server
     protected override void CloseServer()
     {
         base.CloseServer();
+        Server_flag = false;
         m_StartServerButton.interactable = true;
         m_CloseServerButton.interactable = false;
     }

@@ -238,8 +238,14 @@ public class Exe_Awake : MonoBehaviour
                     break;
 
             }
-            // Everything that is not a control word or tracker data is forwarded to the server.
-            if (_customClient != null)
+            // Everything that is not a control word or tracker data is forwarded to the server, or in
+            // stand-alone mode handed to StandAloneManagement on the main thread.
+            if (StandAloneManagement.StandAloneFlagment)
+            {
+                string line = s;
+                main_thread.Post(_ => StandAloneManagement.StandAloneDataRecieved(line), null);
+            }
+            else if (_customClient != null)
             {
                 _customClient.CustomSendMessageToServer_Method(s);
             }

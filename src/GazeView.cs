@@ -93,6 +93,7 @@ public class GazeView : MonoBehaviour
         countstop = 0;
 
 
+        GameTime.Clear();
         Eyepos_x = new List<int>();
         Eyepos_y = new List<int>();
         _ti = 0;

@@ -337,16 +337,20 @@ public class OptionManager : MonoBehaviour
         });
 
         // Setting each control here fires its listener, which also re-saves the value and rebuilds
-        // the trail; if a value matches the current one no event fires, so static fields may stay
-        // unset.
+        // the trail; if a value matches the current one no event fires, so the lines below set the
+        // static fields and texts.
         gazeTraceEnable_Slider.value = SaveGame.Load<int>(gazeTraceEnableKey, 0);
         gazeTraceTime_Slider.value = SaveGame.Load<float>(timeKey, 3);
         gazeTraceWidth_Slider.value = SaveGame.Load<float>(widthKey, 5);
         gazeTraceColor_Dropdown.value = SaveGame.Load<int>(colorKey, 1);
-        // Set explicitly because the listener does not run when the loaded width or on/off
-        // equals the slider's current value.
+        // Set explicitly because a listener does not run when the loaded value equals the
+        // control's current value.
+        GazeTrace_Time = gazeTraceTime_Slider.value;
+        gazeTraceTime_Text.text = GazeTrace_Time.ToString() + "s";
         GazeTrace_Width = gazeTraceWidth_Slider.value;
+        gazeTraceWidth_Text.text = GazeTrace_Width.ToString() + "px";
         GazeTrace_Flag = gazeTraceEnable_Slider.value != 0;
+        GazeTrace_Color = color[gazeTraceColor_Dropdown.value];
         // The caption colour is set for the same reason.
         gazeTraceColor_Dropdown.captionImage.color = color[gazeTraceColor_Dropdown.value];
     }

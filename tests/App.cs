@@ -17,13 +17,23 @@ class App
     Process process;
     static readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
 
-    /// <summary>Ends every program a test left running (after a failure), with its helpers and display.</summary>
+    /// <summary>
+    /// Ends what the tests started and left running (after a failure): each play.sh runs in a
+    /// process group of its own, with the program, its helpers and its display, and only those
+    /// groups are signalled.
+    /// </summary>
     public static void KillAll()
     {
-        Process.Start("pkill", "-f \"mono Game.exe|EyeMoTMouse.exe|GraidingCard_Wpf.exe\"").WaitForExit();
-        foreach (Process p in started) if (!p.WaitForExit(5000)) p.Kill();
+        foreach (Process p in started)
+        {
+            Signal("TERM", p.Id);
+            if (!p.WaitForExit(5000)) Signal("KILL", p.Id);
+        }
         started.Clear();
     }
+
+    static void Signal(string signal, int group) =>
+        Process.Start(new ProcessStartInfo("kill", "-" + signal + " -- -" + group) { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
 
     static string FindRepo()
     {
@@ -43,7 +53,8 @@ class App
 
     public App Start()
     {
-        var info = new ProcessStartInfo(Path.Combine(Repo, "play.sh"), Folder)
+        // setsid makes play.sh the leader of a new process group, which KillAll can end.
+        var info = new ProcessStartInfo("setsid", "\"" + Path.Combine(Repo, "play.sh") + "\" \"" + Folder + "\"")
         {
             UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
         };

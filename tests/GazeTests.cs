@@ -36,6 +36,14 @@ public class GazeTests : IDisposable
         Assert.Equal(3, Directory.GetFiles(Path.Combine(app.Folder, "YOUR_RECORD"), "EyeMoT3D_Vision_*.png").Length);
         app.Type("click Gaze_Plot_Button");
         Assert.Contains("[show] HeatMap_Canvas active=False", app.Show("HeatMap_Canvas"));
+
+        // A second, longer plot's CSV holds its own times only, from its first sample on.
+        app.Type("wait 1", "click Gaze_Plot_Button", "wait 3", "click Gaze_Plot_Button", "wait 3").Show("HeatMap_Canvas");
+        string second = Directory.GetFiles(Path.Combine(app.Folder, "YOUR_RECORD"), "EyeMoT3D_Vision_*.csv").Single(f => f != csv);
+        float[] times = File.ReadAllLines(second).SkipWhile(l => !l.StartsWith("#GameTime")).Skip(1).Where(l => l != "")
+            .Select(l => float.Parse(l.Split(',')[0])).ToArray();
+        Assert.True(times[0] < 0.1f);
+        Assert.Equal(times.OrderBy(t => t), times);
         app.Run();
     }
 
@@ -62,6 +70,8 @@ public class GazeTests : IDisposable
         Assert.Contains("[show] Server_UI active=False", app.Show("Server_UI"));
         app.Type("key V", "wait 0.2");
         Assert.Contains("[show] Server_UI active=True", app.Show("Server_UI"));
+        app.Type("click PosZ_Button");
+        app.WaitFor(@"eyePosZ\(600\.0, 600\.0\)");
         app.Run();
     }
 

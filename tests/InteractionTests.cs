@@ -72,6 +72,10 @@ public class InteractionTests : IDisposable
         p.Type("wait 1");
         Assert.Contains(picture.Substring(0, picture.IndexOf(" localPosition")), p.Show("ClientImageObject(Clone)_0"));
         Assert.Contains("localScale=(2.0, 2.0, 1.0)", p.Show("ClientImageObject(Clone)_0"));
+        o.Type("click ServerImageObject(Clone)_0/Size/Large", "click ServerImageObject(Clone)_0/Size/Large", "click ServerImageObject(Clone)_0/Size/Small", "wait 0.5");
+        Assert.Contains("localScale=(3.0, 3.0, 1.5)", o.Show("ServerImageObject(Clone)_0"));
+        p.Type("wait 1");
+        Assert.Contains("localScale=(3.0, 3.0, 1.5)", p.Show("ClientImageObject(Clone)_0"));
 
         o.Type("click ServerImageObject(Clone)_0/Anim/Anim_Button", "down ServerImageObject(Clone)_0/Anim/Move_Target", "mouse 480 270", "wait 0.3", "up",
             "wait 0.3", "click ServerImageObject(Clone)_0/Anim/Move_Target", "wait 2");

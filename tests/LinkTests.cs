@@ -32,6 +32,12 @@ public class LinkTests : System.IDisposable
         player.Type("wait 1");
         Assert.Matches(@"IP Address Observer:([0-9.]+), Observed:[0-9.]+", observer.ShowUntil("IP_Text", "Observed:", 10));
         Assert.Contains("[show] Client_UI active=False", player.Show("Client_UI"));
+
+        // The player's Close ends the link; then the observer can close its server.
+        player.Type("click SendClose_Button");
+        observer.WaitFor(@"\[Server\] Client connection closed");
+        observer.Type("click CloseServer_Button");
+        observer.WaitFor(@"\[Server\] Server closed");
         player.Run();
         observer.Run();
     }
@@ -69,12 +75,12 @@ public class LinkTests : System.IDisposable
     {
         var (observer, player) = Link();
         observer.Type("wait 1", "click Card_Button", "wait 1", "click Gaze_Plot_Button", "wait 1");
-        player.Type("wait 2", "mouse 636 540", "enter Client_GradingCard_RawImage_1", "wait 2", "exit", "wait 1");
-        observer.Type("wait 5", "click Gaze_Plot_Button", "wait 2");
-        string time1 = observer.Show("TotalTime1_Text"), time2 = observer.Show("TotalTime2_Text");
-        Assert.Matches(@"text=""[1-9][0-9.]*\[s\]""", time1);
-        Assert.Contains(@"text=""0.00[s]""", time2);
-        Assert.Contains(@"text=""100.0[%]""", observer.Show("Percent1_Text"));
+        player.Type("wait 2", "mouse 636 540", "enter Client_GradingCard_RawImage_1", "wait 3", "exit",
+            "enter Client_GradingCard_RawImage_2", "wait 1", "exit", "wait 1");
+        observer.Type("wait 8", "click Gaze_Plot_Button", "wait 2");
+        Assert.Matches(@"text=""(2\.[89]|3\.[0-3])[0-9]\[s\]""", observer.Show("TotalTime1_Text"));
+        Assert.Matches(@"text=""(0\.[89]|1\.[0-3])[0-9]\[s\]""", observer.Show("TotalTime2_Text"));
+        Assert.Matches(@"text=""7[3-7]\.[0-9]\[%\]""", observer.Show("Percent1_Text"));
         player.Run();
         observer.Run();
     }
@@ -115,6 +121,9 @@ public class LinkTests : System.IDisposable
         var (observer, player) = Link();
         observer.Type("wait 1", "key Escape", "wait 1", "click Connect_Close_Dialog/OK");
         observer.WaitFor("(?s)Client connected.*Scenes: Replaced, Title");
+        // The link check rests once the server is closed.
+        observer.Type("wait 4").Show("IP_Text");
+        Assert.DoesNotContain("NullReferenceException", observer.Output.Substring(observer.Output.LastIndexOf("Scenes: Replaced, Title")));
         Assert.Single(Directory.GetFiles(Path.Combine(observer.Folder, "YOUR_RECORD"), "Interaction_*.csv"));
         player.Run();
         observer.Run();

@@ -24,16 +24,27 @@ public class RecordingTests : IDisposable
         string record = Path.Combine(app.Folder, "YOUR_RECORD");
         app.ShowUntil("Countdown_Canvas", "Countdown_Canvas active=False");
         Assert.Contains(@"text=""Timeout Countdown:", app.Show("Countdown_Canvas"));
+        // A second recording in the same Main makes its own movie.
+        app.Type("click Gaze_Plot_Button", "wait 1", "click Gaze_Plot_Button", "wait 2", "click Gaze_Plot_Button");
+        app.WaitFor("(?s)P_end.*P_end");
+        app.ShowUntil("Countdown_Canvas", "Countdown_Canvas active=False");
         app.Run();
 
-        Assert.True(File.Exists(Path.Combine(record, "EyeMoT3D_Vision_.png")));
-        Assert.False(Directory.Exists(Path.Combine(record, "EyeMoT3D_Vision_")));
-        var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
-            "-v error -show_entries stream=codec_type,width,height,sample_rate -of compact " + Path.Combine(record, "EyeMoT3D_Vision_.mp4"))
-            { UseShellExecute = false, RedirectStandardOutput = true });
-        string streams = probe.StandardOutput.ReadToEnd();
-        Assert.Contains("codec_type=video|width=320|height=180", streams);
-        Assert.Contains("codec_type=audio|sample_rate=44100", streams);
+        string[] movies = Directory.GetFiles(record, "EyeMoT3D_Vision_*.mp4");
+        Assert.Equal(2, movies.Length);
+        foreach (string movie in movies)
+        {
+            string name = Path.ChangeExtension(movie, null);
+            Assert.True(File.Exists(name + ".csv"));
+            Assert.True(File.Exists(name + ".png"));
+            Assert.False(Directory.Exists(name));
+            var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
+                "-v error -show_entries stream=codec_type,width,height,sample_rate -of compact " + movie)
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            string streams = probe.StandardOutput.ReadToEnd();
+            Assert.Contains("codec_type=video|width=320|height=180", streams);
+            Assert.Contains("codec_type=audio|sample_rate=44100", streams);
+        }
     }
 
     [Fact]

@@ -41,15 +41,17 @@ public class TitleTests : System.IDisposable
     public void OptionsAreKeptAndTheDefaultsDialogPutsThemBack()
     {
         var app = new App();
-        app.Run("wait 1", "click Licence_Yes", "click Background_2", "click Card_Color_0", "click Option_Tab_2",
-            "slide GazeTrace_Enable 0", "click GazeTrace_Time_Plus", "click GazeTrace_Width_Minus", "select GazeTrace_Color Green");
+        app.Run("wait 1", "click Licence_Yes", "click Background_2", "click Card_Color_0", "click Option_Tab_2", "slide GazeTrace_Enable 1",
+            "click GazeTrace_Time_Minus", "click GazeTrace_Time_Minus", "click GazeTrace_Width_Minus", "select GazeTrace_Color Black");
 
+        // Loaded values equal to the controls' own (time at its minimum, colour 0) still reach the trace.
         var again = new App(app.Folder).Start();
-        again.Type("wait 1", "click Option_Tab_2");
-        Assert.Contains(@"text=""Off""", again.Show("GazeTrace_Enable_Text"));
-        Assert.Contains(@"text=""4s""", again.Show("GazeTrace_Time_Text"));
+        again.Type("wait 1", "click Option_Tab_2", "mouse 100 100", "wait 0.7", "mouse 400 400", "wait 0.1", "mouse 600 300");
+        Assert.Contains("Image enabled=True color=RGBA(0.000, 0.000, 0.000, 1.000)", again.Show("GazeTrace_Canvas"));
+        Assert.Contains(@"text=""On""", again.Show("GazeTrace_Enable_Text"));
+        Assert.Contains(@"text=""1s""", again.Show("GazeTrace_Time_Text"));
         Assert.Contains(@"text=""4px""", again.Show("GazeTrace_Width_Text"));
-        Assert.Contains(@"caption=""Green""", again.Show("GazeTrace_Color"));
+        Assert.Contains(@"caption=""Black""", again.Show("GazeTrace_Color"));
         again.Type("click Option_Tab_1");
         Assert.Contains("localScale=(1.2, 1.2, 1.0)", again.Show("Background_2"));
         Assert.Contains("localScale=(1.2, 1.2, 1.0)", again.Show("Card_Color_0"));
@@ -70,13 +72,17 @@ public class TitleTests : System.IDisposable
     {
         var app = new App().Start();
         app.Type("wait 1", "click Licence_Yes", "click Option_Tab_1", "click Background_Palette_Open",
+            "slide ColoPaletteSetting_Canvas_B/Red 50", "slide ColoPaletteSetting_Canvas_B/Green 60", "slide ColoPaletteSetting_Canvas_B/Blue 70",
+            "click ColoPaletteSetting_Canvas_B/Palette_Save",
             "slide ColoPaletteSetting_Canvas_B/Red 10", "slide ColoPaletteSetting_Canvas_B/Green 20", "slide ColoPaletteSetting_Canvas_B/Blue 30");
         Assert.Contains("color=RGBA(0.039, 0.078, 0.118, 1.000)", app.Show("ColoPaletteSetting_Canvas_B/Palette_Image"));
-        app.Run("click ColoPaletteSetting_Canvas_B/Palette_Save");
+        app.Run();
 
+        // The latest colour, not the last swatch, is the current one after a restart.
         var again = new App(app.Folder).Start();
-        again.Type("wait 1", "click Option_Tab_1", "click Background_Palette_Open");
-        Assert.Contains("Image enabled=True color=RGBA(0.039, 0.078, 0.118, 1.000)", again.Show("Palette_Swatches/Swatch(Clone)"));
+        again.Type("wait 1", "click Option_Tab_1", "click Background_Palette_Open", "slide ColoPaletteSetting_Canvas_B/Red 11");
+        Assert.Contains("color=RGBA(0.043, 0.078, 0.118, 1.000)", again.Show("ColoPaletteSetting_Canvas_B/Palette_Image"));
+        Assert.Contains("Image enabled=True color=RGBA(0.196, 0.235, 0.275, 1.000)", again.Show("Palette_Swatches/Swatch(Clone)"));
         again.Run("click Palette_Swatches/Swatch(Clone)", "wait 0.2", "click ColoPaletteSetting_Canvas_B/Palette_Delete");
 
         var third = new App(app.Folder).Start();
@@ -119,7 +125,7 @@ public class TitleTests : System.IDisposable
         again.Type("wait 1");
         Assert.Contains(@"caption=""Beta""", again.Show("BGM_Dropdown#2"));
         again.Type("click Alone_Button", "wait 1");
-        Assert.Contains("clip=Beta", again.Show("BGM"));
+        Assert.Contains("clip=Beta isPlaying=True", again.Show("BGM"));
         again.Run();
     }
 }

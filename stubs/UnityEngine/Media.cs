@@ -182,6 +182,7 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1;
         public bool loop;
+        public bool playOnAwake = true;
         bool playing;
         float startedAt;
         string lastOneShot;
