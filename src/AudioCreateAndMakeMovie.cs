@@ -104,6 +104,11 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     /// is written only once they match.
     /// </summary>
     private int audio_async_num;
+    /// <summary>
+    /// Held while a block is written and while recording stops, so no write is under way when the
+    /// header is written.
+    /// </summary>
+    private readonly object m_lock = new object();
     private int audio_async_end;
     private int num;
     private int callback_num;
@@ -150,18 +155,18 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         }
     }
     /// <summary>
-    /// Resets the counters and the game-time clock on every call, but the directory, audio and
-    /// capture are started only when no recording is active.
+    /// Resets the counters and the game-time clock and starts the directory, audio and capture,
+    /// only when no recording is active or being made into a movie.
     /// </summary>
     public void StartManager(string day_string, int res_x, int res_y)
     {
-        num = 0;
-        countphoto = 0;
-        calc_gametime = 0;
-        Record = true;
-
         if (use_recording_flag == false)
         {
+            num = 0;
+            countphoto = 0;
+            calc_gametime = 0;
+            callback_num = 0;
+            Record = true;
             use_recording_flag = true;
             res.x = res_x;
             res.y = res_y;
@@ -184,7 +189,8 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     {
         Record = false;
 
-        if (use_recording_flag)
+        // Only a running recording is stopped; a stopped one has already closed its WAV.
+        if (m_isRecording)
         {
             RecAudio_Stop();
         }
@@ -242,9 +248,9 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     public void RecAudio_Stop()
     {
         // 録音を止める
-        m_isRecording = false;
-        // Writing the header now would race with pending WriteAsync calls; waits() holds off until
-        // every queued block has finished.
+        // Taken under the lock, so a block being written finishes first and no new one starts.
+        lock (m_lock) m_isRecording = false;
+        // waits() still holds off until every queued block has finished.
         StartCoroutine(waits());
         Debug.Log("rec stop", this);
     }
@@ -272,15 +278,18 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     }
 
     /// <summary>
-    /// Called on the audio thread with interleaved samples for all channels; each block is queued
-    /// as its own asynchronous write.
+    /// Called on the audio thread with interleaved samples for all channels; each block is written
+    /// in turn, in the order it comes.
     /// </summary>
     void OnAudioFilterRead(float[] data, int channels)
     {
         // 録音中に呼び出すコードをここに記述する
-        if (!m_isRecording)
-            return;
-        convertAndWrite_async(data);
+        lock (m_lock)
+        {
+            if (!m_isRecording)
+                return;
+            convertAndWrite_async(data);
+        }
     }
 
     /// <summary>
@@ -301,8 +310,8 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     }
 
     /// <summary>
-    /// Synchronous version of convertAndWrite_async; the finally keeps the counters equal even when
-    /// the stream cannot be written.
+    /// Version of convertAndWrite_async that checks the stream first; the finally keeps the counters
+    /// equal even when the stream cannot be written.
     /// </summary>
     void convertAndWrite(float[] dataSource)
     {
@@ -345,10 +354,10 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     }
 
     /// <summary>
-    /// async void: the caller does not wait, so several blocks can be in flight; only
+    /// Writes the block before it returns, so blocks never overlap and stay in order;
     /// audio_async_end shows when they are done.
     /// </summary>
-    async void convertAndWrite_async(float[] dataSource)
+    void convertAndWrite_async(float[] dataSource)
     {
         // 浮動小数点を16ビット整数に変換しながら書き込み
 
@@ -373,8 +382,8 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
             byteArr.CopyTo(bytesData, i * 2);
         }
 
-        await m_stream.WriteAsync(bytesData, 0, bytesData.Length);
-        // Writes end on pool threads, several at once, so the count goes up atomically.
+        m_stream.Write(bytesData, 0, bytesData.Length);
+        // Read by waits() on the main thread, so the count goes up atomically.
         Interlocked.Increment(ref audio_async_end);
 
     }
@@ -542,34 +551,39 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
 
     /// <summary>
     /// Captures the whole desktop on a worker thread, saves it as PNG and reports the frame number
-    /// when the file exists.
+    /// when the file exists, or when the capture failed.
     /// </summary>
     async void TestAscnc(int num, string path, UnityEngine.Events.UnityAction<int> callback)
     {
         path = path + num.ToString("00000") + ".png";
 
-        await Task.Run(() =>
+        try
         {
-            System.Drawing.Image img = CaptureDesktop();
-
-            img.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-            // Busy-waits on the worker thread until the saved file is visible.
-            while (true)
+            await Task.Run(() =>
             {
+                System.Drawing.Image img = CaptureDesktop();
 
-                if (System.IO.File.Exists(path))
+                img.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                // Busy-waits on the worker thread until the saved file is visible.
+                while (true)
                 {
-                    break;
+
+                    if (System.IO.File.Exists(path))
+                    {
+                        break;
+                    }
+
                 }
+                img.Dispose();
 
-            }
-            // The callback only stores the latest number, so a late frame can overwrite a higher
-            // one.
+                return;
+            }).ConfigureAwait(false);
+        }
+        finally
+        {
+            // Every capture reports once, in whatever order they end, so the count reaches num.
             callback(num);
-            img.Dispose();
-
-            return;
-        }).ConfigureAwait(false);
+        }
 
     }
 
@@ -709,27 +723,29 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     private static extern IntPtr GetWindowRect(IntPtr hWnd, ref Rect_2 rect);
 
 
+    /// <summary>
+    /// Counts the captures that have ended; they end on pool threads, so atomically.
+    /// </summary>
     void CorutineCallback(int callback)
     {
-        callback_num = callback;
+        Interlocked.Increment(ref callback_num);
     }
 
     /// <summary>
-    /// Stops new captures, picks a thumbnail, then waits until the highest numbered frame has
-    /// reported before running ffmpeg.
+    /// Stops new captures, waits until every capture started has reported, then picks a thumbnail
+    /// and runs ffmpeg.
     /// </summary>
     IEnumerator WaitCallback()
     {
         StopCoroutine(screenshot_corutine);
 
-        yield return CountScreenShotData();
-
         while (true)
         {
-            Debug.Log("collback_num:" + callback_num.ToString() + " num:" + (num - 1).ToString());
-            // num is one past the last capture started, so num - 1 is the final frame number.
-            if (callback_num == num - 1)
+            Debug.Log("collback_num:" + callback_num.ToString() + " num:" + num.ToString());
+            // num is the count of captures started.
+            if (callback_num == num)
             {
+                yield return CountScreenShotData();
                 Weltalix_Converter();
                 break;
             }
@@ -834,9 +850,9 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         Debug.Log("Converter");
         Debug.Log("Count_framerate" + countphoto.ToString());
         Debug.Log("calc_gametime " + calc_gametime.ToString());
-        // Frame rate equals frames over whole seconds played, e.g. 300 frames over 10.9 s gives 10
-        // s and 30.00 fps. Under one second this divides by zero.
-        float gametime_int = (int)calc_gametime;
+        // Frame rate equals frames over the seconds played, e.g. 300 frames over 10.9 s gives
+        // 27.52 fps, so the movie lasts as long as the sound.
+        float gametime_int = calc_gametime;
         float f = (float)(countphoto) / gametime_int;
         Debug.Log(gametime_int);
 

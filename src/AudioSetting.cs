@@ -256,7 +256,8 @@ public class AudioSetting_Canvas : MonoBehaviour
         // エネミー等音量変更
         public void MixerValue_Change()
         {
-            float set_value = slider.value / 100f;
+            // A muted channel stays at 0 whatever the slider shows.
+            float set_value = ap.mixer_mute ? 0 : slider.value / 100f;
             // Square-root curve onto -80..0 dB: 100 → 0 dB, 25 → -40 dB, 0 → -80 dB. Values above
             // 100 would go past 0 dB.
             float change = Mathf.Sqrt(set_value) * 80f - 80f;

@@ -289,9 +289,8 @@ public class IntractionManager : MonoBehaviour
         // WAV directly.
         var fmt = new WaveFormat(44100, 16, 1);
         Debug.Log("audioPath::" + UserSoundPath + "\\" + name + ".mp3");
-        // The reader is not in the using block; the delete below can fail while the file is still
-        // open, and that failure is only logged.
-        var reader = new Mp3FileReader(UserSoundPath + "\\" + name + ".mp3");
+        // The reader is closed before the delete below; a failed delete is only logged.
+        using (var reader = new Mp3FileReader(UserSoundPath + "\\" + name + ".mp3"))
         using (var converter = new WaveFormatConversionStream(fmt, reader))
         {
             WaveFileWriter.CreateWaveFile(UserSoundPath + "\\" + name + ".wav", converter);

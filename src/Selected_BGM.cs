@@ -96,7 +96,7 @@ public class Selected_BGM : MonoBehaviour
         var outFormat = new WaveFormat(44100, 16, 1);
 
         // mp3ファイルを開く
-        var mp3Reader = new Mp3FileReader(Application.dataPath + BGM_PATH + name + ".mp3");
+        using (var mp3Reader = new Mp3FileReader(Application.dataPath + BGM_PATH + name + ".mp3"))
 
         // パラメータを変換するStreamを開く
         using (var resampler = new WaveFormatConversionStream(outFormat, mp3Reader))

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -24,11 +25,14 @@ public class RecordingTests : IDisposable
         string record = Path.Combine(app.Folder, "YOUR_RECORD");
         app.ShowUntil("Countdown_Canvas", "Countdown_Canvas active=False");
         Assert.Contains(@"text=""Timeout Countdown:", app.Show("Countdown_Canvas"));
-        // A second recording in the same Main makes its own movie.
-        app.Type("click Gaze_Plot_Button", "wait 1", "click Gaze_Plot_Button", "wait 2", "click Gaze_Plot_Button");
+        // A second recording in the same Main makes its own movie; a start and stop while that
+        // movie is still being made record nothing and leave it whole.
+        app.Type("click Gaze_Plot_Button", "wait 1", "click Gaze_Plot_Button", "wait 1.5", "click Gaze_Plot_Button",
+            "click Gaze_Plot_Button", "click Gaze_Plot_Button", "click Gaze_Plot_Button");
         app.WaitFor("(?s)P_end.*P_end");
         app.ShowUntil("Countdown_Canvas", "Countdown_Canvas active=False");
         app.Run();
+        Assert.DoesNotContain("ObjectDisposedException", app.Output);
 
         string[] movies = Directory.GetFiles(record, "EyeMoT3D_Vision_*.mp4");
         Assert.Equal(2, movies.Length);
@@ -39,11 +43,14 @@ public class RecordingTests : IDisposable
             Assert.True(File.Exists(name + ".png"));
             Assert.False(Directory.Exists(name));
             var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
-                "-v error -show_entries stream=codec_type,width,height,sample_rate -of compact " + movie)
+                "-v error -show_entries stream=codec_type,width,height,sample_rate,duration -of compact " + movie)
                 { UseShellExecute = false, RedirectStandardOutput = true });
             string streams = probe.StandardOutput.ReadToEnd();
             Assert.Contains("codec_type=video|width=320|height=180", streams);
             Assert.Contains("codec_type=audio|sample_rate=44100", streams);
+            // The frame rate comes from the time played, so picture and sound last as long.
+            var durations = Regex.Matches(streams, @"duration=([\d.]+)");
+            Assert.InRange(double.Parse(durations[0].Groups[1].Value) - double.Parse(durations[1].Groups[1].Value), -0.3, 0.3);
         }
     }
 
