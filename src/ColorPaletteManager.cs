@@ -179,9 +179,9 @@ public class ColorPaletteManager : MonoBehaviour
 
         obj.GetComponent<Button>().onClick.AddListener(() => 
         {
-            // Clicking a swatch makes its ColorPalette the current one by reference, so later
-            // slider moves also change that swatch's stored colour.
-            colorPalette = ColorPaletteImgPrefab.colorPalette;
+            // Clicking a swatch makes a copy of its ColorPalette the current one, so later slider
+            // moves leave that swatch's stored colour as it is.
+            colorPalette = new ColorPalette(ColorPaletteImgPrefab.colorPalette.red, ColorPaletteImgPrefab.colorPalette.green, ColorPaletteImgPrefab.colorPalette.blue);
             ChangePaletteImage(ColorPaletteImgPrefab.colorPalette.ReturnColor());
             // Sliders are updated in a coroutine with listeners removed so the change does not
             // write back through the slider handlers.

@@ -251,15 +251,15 @@ public class CustomServer : Server
     /// <summary>
     /// Polls every 100 ms, but only after the server has started. About every 3 s (30 ticks of 0.1)
     /// it sends "Output" and waits 2 s for any reply. If none arrives, the pin turns red and a ping
-    /// check runs, and the pin turns green again only if that check reports 1. The loop never
-    /// exits; once the server is closed it only waits.
+    /// check runs, and the pin turns green again only if that check reports 1. The loop ends once
+    /// the server is closed; starting it again starts a new loop.
     /// </summary>
     async void CheckConnectionState()
     {
         float time = 0;
         float flashTime = 3f;
         const int PING_WAIT_TIME = 2000;
-        while (true)
+        while (Server_flag)
         {
             if (Server_flag)
             {
@@ -427,8 +427,7 @@ public class CustomServer : Server
         Pin_Button.SetActive(true);
         Server_flag = true;
         Ip_txt.text = "IP Address Observer:" + _ipAddress;
-        // Starts the endless monitor loop. Each call starts another one, which is why Start Server
-        // stays disabled after it is used.
+        // Starts the monitor loop, which ends when the server is closed.
         Init_CheckConnectionState();
     }
     /// <summary>
@@ -816,10 +815,12 @@ public class CustomServer : Server
                 TotalTime1_txt.text = Server_TotalTime1.ToString("N2") + "[s]";
                 TotalTime2_txt.text = Server_TotalTime2.ToString("N2") + "[s]";
                 // Percent = part / (part1 + part2) * 100. For example, 3 s and 1 s give 75.0% and
-                // 25.0%. If both totals are 0, this divides zero by zero, giving NaN, which is
-                // what gets shown.
-                Percent1_txt.text = ((Server_TotalTime1 / (Server_TotalTime1 + Server_TotalTime2)) * 100).ToString("N1") + "[%]";
-                Percent2_txt.text = ((Server_TotalTime2 / (Server_TotalTime1 + Server_TotalTime2)) * 100).ToString("N1") + "[%]";
+                // 25.0%. While both totals are 0 the percentages are left as they are.
+                if (Server_TotalTime1 + Server_TotalTime2 > 0)
+                {
+                    Percent1_txt.text = ((Server_TotalTime1 / (Server_TotalTime1 + Server_TotalTime2)) * 100).ToString("N1") + "[%]";
+                    Percent2_txt.text = ((Server_TotalTime2 / (Server_TotalTime1 + Server_TotalTime2)) * 100).ToString("N1") + "[%]";
+                }
             }
         }
         //新規Ping送信

@@ -48,8 +48,7 @@ public class ExamManager : MonoBehaviour
         list.Add("女");
 
         sex_Dropdown.AddOptions(list);
-        // PlayerSex is set only when the selection changes, so keeping the first option leaves it
-        // null.
+        // PlayerSex follows the selection, and is taken again at start for a kept first option.
         sex_Dropdown.onValueChanged.AddListener((a) =>
         {
             PlayerSex = sex_Dropdown.captionText.text;
@@ -59,6 +58,7 @@ public class ExamManager : MonoBehaviour
         examStart_Button.onClick.AddListener(() =>
         {
             ExamStartFlag = true;
+            PlayerSex = sex_Dropdown.captionText.text;
             // Name and age are not checked, so either may still be null or empty when Main loads.
             SceneManager.LoadScene("Main");
         });

@@ -517,7 +517,7 @@ public class ExamManagerInMain : MonoBehaviour
                 {
                     tObj.transform.localPosition = new Vector3(animX.Evaluate(time),animY.Evaluate(time),animZ.Evaluate(time));
                     // Scale swings between 0.5 and 1.5 on x and y, since expansionPlayTime is 0.5
-                    // and animI spans -1 to 1; z stays 1. Scale is never reset when the move ends.
+                    // and animI spans -1 to 1; z stays 1. Scale is reset when the move ends.
                     tObj.transform.localScale = new Vector3(1 + expansionPlayTime*animI.Evaluate(intTime),1 + expansionPlayTime*animI.Evaluate(intTime),1);
                 }                                       
             }
@@ -536,6 +536,7 @@ public class ExamManagerInMain : MonoBehaviour
             yield return new WaitForEndOfFrame();
             if(time >= imageMoveTime)
             {
+                tObj.transform.localScale = Vector3.one;
                 break;
             }
 

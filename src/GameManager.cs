@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using JetBrains.Annotations;
 using System.Collections;
+using System.Globalization;
 using BayatGames.SaveGameFree;
 
 [RequireComponent(typeof(AudioSource))]
@@ -100,8 +101,8 @@ public class GameManager : MonoBehaviour
     {
         Color c = _mainCamera.backgroundColor;
         // Format: $BackGround@r@g@b@# with components from 0 to 1, e.g. black gives
-        // "$BackGround@0@0@0@#". ToString uses the current culture.
-        string msg = "$" + "BackGround" + wordSepChar + c.r.ToString() + wordSepChar + c.g.ToString() + wordSepChar + c.b.ToString() + wordSepChar + blockSepChar;
+        // "$BackGround@0@0@0@#". The numbers are culture-invariant, so both PCs read them alike.
+        string msg = "$" + "BackGround" + wordSepChar + c.r.ToString(CultureInfo.InvariantCulture) + wordSepChar + c.g.ToString(CultureInfo.InvariantCulture) + wordSepChar + c.b.ToString(CultureInfo.InvariantCulture) + wordSepChar + blockSepChar;
         _CS.CustomSendMessageToClient_Method(msg);
     }
     public IEnumerator SendbackGroundColorData(float waitTime)
@@ -111,16 +112,16 @@ public class GameManager : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForSeconds(waitTime);
         Color c = _mainCamera.backgroundColor;
-        string msg = "$" + "BackGround" + wordSepChar + c.r.ToString() + wordSepChar + c.g.ToString() + wordSepChar + c.b.ToString() + wordSepChar + blockSepChar;
+        string msg = "$" + "BackGround" + wordSepChar + c.r.ToString(CultureInfo.InvariantCulture) + wordSepChar + c.g.ToString(CultureInfo.InvariantCulture) + wordSepChar + c.b.ToString(CultureInfo.InvariantCulture) + wordSepChar + blockSepChar;
         _CS.CustomSendMessageToClient_Method(msg);
     }
 
     /// <summary>
-    /// data[0] is the tag; data[1..3] are r,g,b from 0 to 1, parsed with the current culture.
+    /// data[0] is the tag; data[1..3] are r,g,b from 0 to 1, culture-invariant as sent.
     /// </summary>
     public void ReceivebackGroundColorData(string[] data)
     {
-        _mainCamera.backgroundColor = new Color(float.Parse(data[1]), float.Parse(data[2]), float.Parse(data[3]));
+        _mainCamera.backgroundColor = new Color(float.Parse(data[1], CultureInfo.InvariantCulture), float.Parse(data[2], CultureInfo.InvariantCulture), float.Parse(data[3], CultureInfo.InvariantCulture));
     }
 
 }

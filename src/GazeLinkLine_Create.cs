@@ -82,7 +82,7 @@ public class GazeLinkLine_Create : MonoBehaviour
         }
         loops = -1;
         // The first run makes the dictionary; later runs, e.g. from StateReset_Method, destroy the
-        // old segments. The keys stay, but those lists are later found and skipped.
+        // old segments and empty it.
         if (gazeLinkLineObj_Dic == null)
         {
             gazeLinkLineObj_Dic = new Dictionary<float, List<GameObject>>();
@@ -99,6 +99,7 @@ public class GazeLinkLine_Create : MonoBehaviour
                     Destroy(g);
                 }
             }
+            gazeLinkLineObj_Dic.Clear();
         }
 
         // Waits one more frame, then takes the flag from the options again.
@@ -176,8 +177,7 @@ public class GazeLinkLine_Create : MonoBehaviour
             //オフになったらそれまでの視線軌道オブジェクトを破棄する
             if (_oldGazePoint.x != -1f)
             {
-                // When turned off, every segment is destroyed and the state reset; the dictionary
-                // entries themselves are kept.
+                // When turned off, every segment is destroyed and the state and dictionary reset.
                 gazeLinkLineTimer = 0f;
                 loops = -1;
                 _oldGazePoint = new Vector2(-1f, -1f);
@@ -188,6 +188,7 @@ public class GazeLinkLine_Create : MonoBehaviour
                         Destroy(g);
                     }
                 }
+                gazeLinkLineObj_Dic.Clear();
             }
         }
 

@@ -114,6 +114,7 @@ public class GazeLinkLine_CreateA : MonoBehaviour
                         Destroy(g);
                     }
                 }
+                gazeLinkLineObj_Dic.Clear();
             }
         }
 

@@ -144,6 +144,9 @@ public class GazeView : MonoBehaviour
         hm_canvas.SetActive(false);
         line_canvas.SetActive(false);
 
+        // The loaded pictures are released with the sprites that show them.
+        Destroy(hm_canvas.GetComponent<Image>().sprite?.texture);
+        Destroy(line_canvas.GetComponent<Image>().sprite?.texture);
         hm_canvas.GetComponent<Image>().sprite = null;
         line_canvas.GetComponent<Image>().sprite = null;
     }

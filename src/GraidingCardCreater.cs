@@ -40,8 +40,8 @@ public class GraidingCardCreater : MonoBehaviour
     private RawImage ri;
 
     /// <summary>
-    /// Read once in Awake; Screen.dpi can be 0 on some platforms, which makes every pixel size 0
-    /// and gives an empty texture.
+    /// Read once in Awake; Screen.dpi can be 0 on some platforms, and then the Windows default of
+    /// 96 is taken.
     /// </summary>
     private float screen_dpi;//スクリーンの解像度
 
@@ -82,7 +82,7 @@ public class GraidingCardCreater : MonoBehaviour
     {
         // One row for the display the card is drawn on: [0] is its diagonal in inches.
         datalist = new List<double[]> { new double[] { display_inchi } };
-        screen_dpi = Screen.dpi;
+        screen_dpi = Screen.dpi > 0 ? Screen.dpi : 96;
         Debug.Log("ScreenDPI:" + screen_dpi.ToString());
 
         cmdprocess = new Process();
@@ -152,7 +152,8 @@ public class GraidingCardCreater : MonoBehaviour
     private void OnApplicationQuit()
     {
         // Kill throws if the helper has already exited.
-        cmdprocess.Kill();//process終了
+        if (!cmdprocess.HasExited)
+            cmdprocess.Kill();//process終了
         cmdprocess.Dispose();
         cmdprocess = null;
     }
@@ -183,7 +184,7 @@ public class GraidingCardCreater : MonoBehaviour
 
         Debug.Log($"pow:{pow} x:{x}");
         ri.rectTransform.sizeDelta = new Vector2(x, y);
-        CreateCard_NewStyle3();
+        ri.texture = CreateCard_NewStyle3();
     }
 
     public Texture2D CreateGradingCard(float sight)
@@ -348,6 +349,7 @@ public class GraidingCardCreater : MonoBehaviour
         output_tex.filterMode = FilterMode.Point;
         output_tex.SetPixels(pix_g);
         output_tex.Apply();
+        Destroy(card);
 
         #endregion Make_Card
 

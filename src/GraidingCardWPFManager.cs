@@ -419,11 +419,13 @@ public class GraidingCardWPFManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Throws if the helper has already exited.
+    /// Kills the helper unless it has already exited, and clears it so a later Start launches it
+    /// again.
     /// </summary>
     private void OnDestroy()
     {
-        cmdProcess.Kill();//process終了
+        if (!cmdProcess.HasExited)
+            cmdProcess.Kill();//process終了
         cmdProcess.Dispose();
         cmdProcess = null;
     }

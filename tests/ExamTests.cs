@@ -32,6 +32,8 @@ public class ExamTests : IDisposable
         Assert.Contains("position=(-800.0, 400.0, 0.0)", end);
         Assert.Contains("RawImage enabled=True color=RGBA(1.000, 0.000, 0.000, 1.000)", end);
         Assert.Contains("Image enabled=False", end);
+        // The expansion round leaves every picture at its own size.
+        Assert.DoesNotMatch(@"localScale=\((?!1\.0, 1\.0, 1\.0\))", app.Show("Exam_Canvas"));
         app.Type("key Escape", "wait 0.3");
         Assert.Contains("[show] Exam_Close_Dialog active=True", app.Show("Exam_Close_Dialog"));
         app.Run();

@@ -10,9 +10,13 @@ public class LinkTests : System.IDisposable
     public void Dispose() => App.KillAll();
 
     /// <summary>Both go to Main; the observer starts its server, the player types its address and starts.</summary>
-    internal static (App observer, App player) Link(string observerFolder = null, string playerFolder = null)
+    internal static (App observer, App player) Link(string observerFolder = null, string playerFolder = null, string observerLanguage = null)
     {
-        App observer = new App(observerFolder).Start(), player = new App(playerFolder).Start();
+        string language = System.Environment.GetEnvironmentVariable("LANG");
+        System.Environment.SetEnvironmentVariable("LANG", observerLanguage ?? language);
+        App observer = new App(observerFolder).Start();
+        System.Environment.SetEnvironmentVariable("LANG", language);
+        App player = new App(playerFolder).Start();
         foreach (App app in new[] { observer, player }) app.Type("wait 1", "click Licence_Yes", "click Someone_Button");
         observer.WaitFor("Scenes: Replaced, Main");
         observer.Type("wait 1", "click StartServer_Button");
@@ -21,6 +25,17 @@ public class LinkTests : System.IDisposable
         player.Type("wait 1", "type IP_Input " + address, "click StartClient_Button");
         observer.WaitFor("Client connected");
         return (observer, player);
+    }
+
+    [Fact]
+    public void CardsAreDrawnWhenTheScreenGivesNoDpi()
+    {
+        System.Environment.SetEnvironmentVariable("SCREEN_DPI", "0");
+        var app = new App().Start();
+        System.Environment.SetEnvironmentVariable("SCREEN_DPI", null);
+        app.Type("wait 1", "click Licence_Yes", "click Someone_Button", "wait 2", "click StartServer_Button", "click Card_Button", "wait 1");
+        Assert.Contains("texture=340x340", app.Show("Server_GradingCard_RawImage_1"));
+        app.Run();
     }
 
     static string Texture(string shown) => Regex.Match(shown, @"RawImage enabled=True .*texture=(\S+ #\w+)").Groups[1].Value;
@@ -88,8 +103,11 @@ public class LinkTests : System.IDisposable
     [Fact]
     public void BackgroundColourReachesThePlayerAndIsKept()
     {
-        var (observer, player) = Link();
-        observer.Type("wait 1", "click Game_Background_1");
+        // The observer writes numbers with a decimal comma, the player reads them with a point.
+        var (observer, player) = Link(observerLanguage: "de_DE.UTF-8");
+        observer.Type("wait 1", "click Game_Background_2");
+        Assert.Contains("backgroundColor=RGBA(0.000, 0.588, 0.000, 1.000)", player.ShowUntil("\"Main Camera\"", "0.588", 5));
+        observer.Type("click Game_Background_1");
         Assert.Contains("backgroundColor=RGBA(0.000, 0.000, 0.000, 1.000)", observer.Show("\"Main Camera\""));
         player.Type("wait 1");
         Assert.Contains("backgroundColor=RGBA(0.000, 0.000, 0.000, 1.000)", player.Show("\"Main Camera\""));

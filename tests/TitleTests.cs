@@ -83,11 +83,16 @@ public class TitleTests : System.IDisposable
         again.Type("wait 1", "click Option_Tab_1", "click Background_Palette_Open", "slide ColoPaletteSetting_Canvas_B/Red 11");
         Assert.Contains("color=RGBA(0.043, 0.078, 0.118, 1.000)", again.Show("ColoPaletteSetting_Canvas_B/Palette_Image"));
         Assert.Contains("Image enabled=True color=RGBA(0.196, 0.235, 0.275, 1.000)", again.Show("Palette_Swatches/Swatch(Clone)"));
-        again.Run("click Palette_Swatches/Swatch(Clone)", "wait 0.2", "click ColoPaletteSetting_Canvas_B/Palette_Delete");
+        // Mixing after picking a swatch leaves the swatch's colour as saved.
+        again.Run("click Palette_Swatches/Swatch(Clone)", "wait 0.2", "slide ColoPaletteSetting_Canvas_B/Red 200");
 
         var third = new App(app.Folder).Start();
-        Assert.Contains("not found", third.Show("Palette_Swatches/Swatch(Clone)"));
-        third.Run();
+        Assert.Contains("Image enabled=True color=RGBA(0.196, 0.235, 0.275, 1.000)", third.Show("Palette_Swatches/Swatch(Clone)"));
+        third.Run("click Option_Tab_1", "click Background_Palette_Open", "click Palette_Swatches/Swatch(Clone)", "wait 0.2", "click ColoPaletteSetting_Canvas_B/Palette_Delete");
+
+        var fourth = new App(app.Folder).Start();
+        Assert.Contains("not found", fourth.Show("Palette_Swatches/Swatch(Clone)"));
+        fourth.Run();
     }
 
     [Fact]
