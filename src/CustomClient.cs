@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Net;
@@ -212,7 +213,7 @@ public class CustomClient : Client
             {
                 // Format: "Mouse Pos@x@y@!sub#". The x and y values are world coordinates from the
                 // main camera.
-                string msg = string.Format("Mouse Pos{0}{1}{0}{2}{0}!sub", wordSepChar, resultPos.x, resultPos.y) + blockSepChar;
+                string msg = string.Format(CultureInfo.InvariantCulture, "Mouse Pos{0}{1}{0}{2}{0}!sub", wordSepChar, resultPos.x, resultPos.y) + blockSepChar;
                 CustomSendMessageToServer(msg);
 
                 // 一定間隔でポイントを送信
@@ -242,7 +243,7 @@ public class CustomClient : Client
                     // position.
                     Gaze_Time[Mouse_Over_Time.MouseOver_flag] += Time.deltaTime;
                 }
-                string msg = string.Format("ObjT{0}{1}{0}{2}{0}{3}{0}{4}{0}", wordSepChar, Mouse_Over_Time.MouseOver_flag, Gaze_Time[Mouse_Over_Time.MouseOver_flag], resultPos.x, resultPos.y) + blockSepChar;
+                string msg = string.Format(CultureInfo.InvariantCulture, "ObjT{0}{1}{0}{2}{0}{3}{0}{4}{0}", wordSepChar, Mouse_Over_Time.MouseOver_flag, Gaze_Time[Mouse_Over_Time.MouseOver_flag], resultPos.x, resultPos.y) + blockSepChar;
                 CustomSendMessageToServer(msg);
             }
             else
@@ -343,9 +344,9 @@ public class CustomClient : Client
             {
                 Client_TotalTime1 = Mouse_OnTime1.Mouse_Time1;
                 Client_TotalTime2 = Mouse_OnTime2.Mouse_Time2;
-                // Reply format: "Time@t1@t2@#". Both times are written with the current culture's
-                // number format, as all the float.Parse calls in this method read them.
-                string msg2 = string.Format("Time{0}{1}{0}{2}{0}", wordSepChar, Client_TotalTime1, Client_TotalTime2) + blockSepChar;
+                // Reply format: "Time@t1@t2@#". Both times are written culture-invariant, as
+                // every number that crosses the link is.
+                string msg2 = string.Format(CultureInfo.InvariantCulture, "Time{0}{1}{0}{2}{0}", wordSepChar, Client_TotalTime1, Client_TotalTime2) + blockSepChar;
                 CustomSendMessageToServer(msg2);
             }
         }
@@ -375,8 +376,8 @@ public class CustomClient : Client
 
             float Target_x, Target_y;
             Which_inputPage = int.Parse(msg.Split(wordSepChar)[1]);
-            Target_x = float.Parse(msg.Split(wordSepChar)[2]);
-            Target_y = float.Parse(msg.Split(wordSepChar)[3]);
+            Target_x = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
+            Target_y = float.Parse(msg.Split(wordSepChar)[3], CultureInfo.InvariantCulture);
 
             // Moving to the last sibling draws this follow card above the other one. The z value
             // of 90 is written as a fixed value.
@@ -392,8 +393,8 @@ public class CustomClient : Client
         if (msg.Contains("Fireworks"))
         {
             float Fireworks_x, Fireworks_y;
-            Fireworks_x = float.Parse(msg.Split(wordSepChar)[1]);
-            Fireworks_y = float.Parse(msg.Split(wordSepChar)[2]);
+            Fireworks_x = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+            Fireworks_y = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
 
             _IM.IntractionParticleNumber_Int = 0;
             StartCoroutine(_IM.CreateParticle_Receive(Fireworks_x, Fireworks_y));
@@ -401,24 +402,24 @@ public class CustomClient : Client
         if (msg.Contains("FireS"))
         {
             float Fireworks_x, Fireworks_y;
-            Fireworks_x = float.Parse(msg.Split(wordSepChar)[1]);
-            Fireworks_y = float.Parse(msg.Split(wordSepChar)[2]);
+            Fireworks_x = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+            Fireworks_y = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
             _IM.IntractionParticleNumber_Int = 1;
             StartCoroutine(_IM.CreateParticle_Receive(Fireworks_x, Fireworks_y));
         }
         if (msg.Contains("Cirlce"))
         {
             float Warning_x, Warning_y;
-            Warning_x = float.Parse(msg.Split(wordSepChar)[1]);
-            Warning_y = float.Parse(msg.Split(wordSepChar)[2]);
+            Warning_x = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+            Warning_y = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
             _IM.IntractionParticleNumber_Int = 2;
             StartCoroutine(_IM.CreateParticle_Receive(Warning_x, Warning_y));
         }
         if (msg.Contains("StarS"))
         {
             float Fireworks_x, Fireworks_y;
-            Fireworks_x = float.Parse(msg.Split(wordSepChar)[1]);
-            Fireworks_y = float.Parse(msg.Split(wordSepChar)[2]);
+            Fireworks_x = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+            Fireworks_y = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
             _IM.IntractionParticleNumber_Int = 3;
             StartCoroutine(_IM.CreateParticle_Receive(Fireworks_x, Fireworks_y));
         }
@@ -426,8 +427,8 @@ public class CustomClient : Client
         {
             float Puyo_x, Puyo_y;
             string msg1 = msg.Split(wordSepChar)[0];
-            Puyo_x = float.Parse(msg.Split(wordSepChar)[1]);
-            Puyo_y = float.Parse(msg.Split(wordSepChar)[2]);
+            Puyo_x = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+            Puyo_y = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
             // The first word carries a suffix after '%'. For example "PuyoS%2@x@y" selects
             // particle number 4 + 2 = 6. Numbers 0–3 belong to Fireworks, FireS, Cirlce and StarS.
             _IM.IntractionParticleNumber_Int = 4 + int.Parse(msg1.Split('%')[1]);
@@ -455,8 +456,8 @@ public class CustomClient : Client
             int image_Num;
             float Target_x, Target_y;
             image_Num = int.Parse(msg.Split(wordSepChar)[1]);
-            Target_x = float.Parse(msg.Split(wordSepChar)[2]);
-            Target_y = float.Parse(msg.Split(wordSepChar)[3]);
+            Target_x = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
+            Target_y = float.Parse(msg.Split(wordSepChar)[3], CultureInfo.InvariantCulture);
 
             CharactorObj_Image[image_Num].GetComponent<RectTransform>().SetAsLastSibling();
             CharactorObj_Image[image_Num].transform.position = new Vector3(Target_x, Target_y, 90.0f);
@@ -475,7 +476,7 @@ public class CustomClient : Client
             int image_Num;
             float image_Value;
             image_Num = int.Parse(msg.Split(wordSepChar)[1]);
-            image_Value = float.Parse(msg.Split(wordSepChar)[2]);
+            image_Value = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
 
             CharactorObj_Image[image_Num].transform.localScale = new Vector3(image_Value, image_Value, 1);
         }

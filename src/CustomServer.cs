@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Net;
@@ -383,7 +384,7 @@ public class CustomServer : Server
             Vector3 this_place = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             // Sends the world coordinates to the client so the same burst is played at the
             // matching spot there.
-            string str = string.Format("Fireworks@{0}@{1}@", this_place.x, this_place.y) + '#';
+            string str = string.Format(CultureInfo.InvariantCulture, "Fireworks@{0}@{1}@", this_place.x, this_place.y) + '#';
             CustomSendMessageToClient(str);
             GameObject Fireworks = Instantiate(Fireworks_Particle);
             Fireworks.transform.position = new Vector3(this_place.x, this_place.y, 0);
@@ -407,7 +408,7 @@ public class CustomServer : Server
             }
             // Follow_type is used directly as an index and must stay within graidingCardFollowObj.
             graidingCardFollowObj[Follow_operate.Follow_type].GetComponent<RectTransform>().SetAsLastSibling();
-            string strw = string.Format("Follow@{0}@{1}@{2}@", Follow_operate.Follow_type, Follow_operate.Image_position.x, Follow_operate.Image_position.y) + '#';
+            string strw = string.Format(CultureInfo.InvariantCulture, "Follow@{0}@{1}@{2}@", Follow_operate.Follow_type, Follow_operate.Image_position.x, Follow_operate.Image_position.y) + '#';
             CustomSendMessageToClient(strw);
         }
 
@@ -728,10 +729,10 @@ public class CustomServer : Server
             string Sub = msg.Split('!')[1];
             if (tobiiP.Contains("Mouse Pos"))
             {
-                // Field 0 is the "Mouse Pos" label, so X and Y sit at indexes 1 and 2. float.Parse
-                // uses the current culture, so both sides must format numbers the same way.
-                clientPosX = float.Parse(msg.Split('@')[1]);
-                clientPosY = float.Parse(msg.Split('@')[2]);
+                // Field 0 is the "Mouse Pos" label, so X and Y sit at indexes 1 and 2. Numbers
+                // cross the link culture-invariant, so both sides read them alike.
+                clientPosX = float.Parse(msg.Split('@')[1], CultureInfo.InvariantCulture);
+                clientPosY = float.Parse(msg.Split('@')[2], CultureInfo.InvariantCulture);
                 Vector3 checkPos = Camera.main.WorldToScreenPoint(new Vector3(clientPosX, clientPosY, 0));
                 m_ClientMousePosText.text = 
                     "Viewpoint coordinates　X=" + checkPos.x.ToString("N0") + ", Y=" + checkPos.y.ToString("N0");
@@ -743,9 +744,9 @@ public class CustomServer : Server
                 // sample spacing. The GameTime entries are therefore approximate.
                 timer += Time.deltaTime;
                 GazeView.GameTime.Add(timer);
-                Data_List.Add(new Data(msg.Split('@')[4], float.Parse(msg.Split('@')[5])));
-                clientPosX = float.Parse(msg.Split('@')[6]);
-                clientPosY = float.Parse(msg.Split('@')[7]);
+                Data_List.Add(new Data(msg.Split('@')[4], float.Parse(msg.Split('@')[5], CultureInfo.InvariantCulture)));
+                clientPosX = float.Parse(msg.Split('@')[6], CultureInfo.InvariantCulture);
+                clientPosY = float.Parse(msg.Split('@')[7], CultureInfo.InvariantCulture);
                 Vector3 chec = Camera.main.WorldToScreenPoint(new Vector3(clientPosX, clientPosY, 0));
                 m_ClientMousePosText.text = "Viewpoint coordinates　X=" + chec.x.ToString("N0") + ", Y=" + chec.y.ToString("N0");
                 StartCoroutine(_GLLC.GazeLinkLineManager(new Vector2(chec.x, chec.y)));
@@ -780,9 +781,9 @@ public class CustomServer : Server
         {
             timer += Time.deltaTime;
             GazeView.GameTime.Add(timer);
-            Data_List.Add(new Data(msg.Split('@')[1], float.Parse(msg.Split('@')[2])));
-            clientPosX = float.Parse(msg.Split('@')[3]);
-            clientPosY = float.Parse(msg.Split('@')[4]);
+            Data_List.Add(new Data(msg.Split('@')[1], float.Parse(msg.Split('@')[2], CultureInfo.InvariantCulture)));
+            clientPosX = float.Parse(msg.Split('@')[3], CultureInfo.InvariantCulture);
+            clientPosY = float.Parse(msg.Split('@')[4], CultureInfo.InvariantCulture);
             Vector3 chec = Camera.main.WorldToScreenPoint(new Vector3(clientPosX, clientPosY, 0));
             m_ClientMousePosText.text = "Viewpoint coordinates　X=" + chec.x.ToString("N0") + ", Y=" + chec.y.ToString("N0");
             StartCoroutine(_GLLC.GazeLinkLineManager(new Vector2(chec.x, chec.y)));
@@ -810,8 +811,8 @@ public class CustomServer : Server
             // arrive in follow mode are ignored.
             if (Card_on)
             {
-                Server_TotalTime1 = float.Parse(msg.Split('@')[1]);
-                Server_TotalTime2 = float.Parse(msg.Split('@')[2]);
+                Server_TotalTime1 = float.Parse(msg.Split('@')[1], CultureInfo.InvariantCulture);
+                Server_TotalTime2 = float.Parse(msg.Split('@')[2], CultureInfo.InvariantCulture);
                 TotalTime1_txt.text = Server_TotalTime1.ToString("N2") + "[s]";
                 TotalTime2_txt.text = Server_TotalTime2.ToString("N2") + "[s]";
                 // Percent = part / (part1 + part2) * 100. For example, 3 s and 1 s give 75.0% and
@@ -1063,7 +1064,7 @@ public class CustomServer : Server
             Vector3 Worldpos = Camera.main.ScreenToWorldPoint(Screenpos);
             // The message is built in the '!' format so that SomethingMethod takes its "Mouse Pos"
             // path. With no '#' split, the block ends with "sub#", which does not match "ObjT".
-            string msg = (string.Format("Mouse Pos@{0}@{1}@", Worldpos.x, Worldpos.y)+'!'+"sub")+'#';
+            string msg = (string.Format(CultureInfo.InvariantCulture, "Mouse Pos@{0}@{1}@", Worldpos.x, Worldpos.y)+'!'+"sub")+'#';
             SomethingMethod(msg);
             Debug.Log("Here");
             // Samples are logged only while gaze plotting is running (state 1).

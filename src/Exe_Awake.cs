@@ -84,7 +84,7 @@ public class Exe_Awake : MonoBehaviour
     private void ChangedActiveScene(Scene current, Scene next)
     {
         Debug.Log("Scenes: " + (current.name ?? "Replaced") + ", " + next.name);
-        // The button is looked up again in each scene, so a click listener is added each time.
+        // The button is looked up again in each scene, and given the click listener once.
         SerchEyeMoTButtonImage();
         Init_TobiiDataManage();
         try
@@ -103,10 +103,9 @@ public class Exe_Awake : MonoBehaviour
         GameObject exe_awake = GameObject.FindWithTag("exe_awake");
         eye_image = exe_awake.GetComponent<Image>();
         eye_button = exe_awake.GetComponent<Button>();
-        eye_button.onClick.AddListener(() =>
-        {
-            ClickedGazeBtn();
-        });
+        // Removed first, so a button kept across scenes does not gather one listener per scene.
+        eye_button.onClick.RemoveListener(ClickedGazeBtn);
+        eye_button.onClick.AddListener(ClickedGazeBtn);
         // Carries the current toggle state into the new scene's button colour.
         if (X_Push)
             eye_image.color = new Color(1f, 1f, 1f, 1f);
@@ -228,10 +227,12 @@ public class Exe_Awake : MonoBehaviour
                     SetUnityWindowHandle();
                     return;
                 default:
-                    // Tracker data lines are parsed locally and never forwarded to the server.
+                    // Tracker data lines are parsed locally, on the main thread where Screen and
+                    // the gaze plot can be used, and never forwarded to the server.
                     if(s.Contains("EyeMoTMouse"))
                     {
-                        TobiiDataSepManage(s);
+                        string data = s;
+                        main_thread.Post(_ => TobiiDataSepManage(data), null);
                         Debug.Log("DataHere::" + s);
                         return;
                     }

@@ -17,22 +17,24 @@ public class Image_Rotation : MonoBehaviour
     {
         START_ROTATION_FLAG = false;
         image_rt = GetComponent<RectTransform>();
-        rotate = image_rt.localRotation.z;
+        // The starting z angle, in radians as Rotation_image turns it.
+        rotate = image_rt.localEulerAngles.z * Mathf.Deg2Rad;
     }
 
     private static void Rotation_image(float rad)
     {
 
-        if (!image_rt.gameObject.activeSelf)
+        // Only the picture is hidden and shown; the object stays active so FixedUpdate keeps running.
+        if (!image_rt.GetComponent<Image>().enabled)
         {
-            image_rt.gameObject.SetActive(true);
+            image_rt.GetComponent<Image>().enabled = true;
         }
 
         rotate -= rad;
 
         // EulerAngles takes radians: 0.05 rad per fixed step is about 2.5 rad per second at
         // Unity's default 0.02 s step.
-        image_rt.localRotation = Quaternion.EulerAngles(image_rt.localRotation.x, image_rt.localRotation.y, rotate);
+        image_rt.localRotation = Quaternion.EulerAngles(image_rt.localEulerAngles.x * Mathf.Deg2Rad, image_rt.localEulerAngles.y * Mathf.Deg2Rad, rotate);
     }
 
     private void FixedUpdate()
@@ -45,9 +47,9 @@ public class Image_Rotation : MonoBehaviour
         else
         {
 
-            if (image_rt.gameObject.activeSelf)
+            if (image_rt.GetComponent<Image>().enabled)
             {
-                image_rt.gameObject.SetActive(false);
+                image_rt.GetComponent<Image>().enabled = false;
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -153,7 +154,7 @@ public class Image_operate : MonoBehaviour
         transform.position = curPosition + offset;
 
         Image_position = curPosition + offset;
-        string message = string.Format("CharacterImage{0}{1}{2}{3}{4}{5}{0}",
+        string message = string.Format(CultureInfo.InvariantCulture, "CharacterImage{0}{1}{2}{3}{4}{5}{0}",
                                             wordSepChar,
                                             _ind,
                                             wordSepChar,
@@ -262,7 +263,7 @@ public class Image_operate : MonoBehaviour
         animObject.transform.localScale = new Vector3(1f / transform.localScale.x, 1f / transform.localScale.y, 1f);
 
         // The format is "Size@<ind>@<value>@#".
-        string message = string.Format("Size{0}{1}{0}{2}{0}", wordSepChar, _ind, slider.value) + blockSepChar;
+        string message = string.Format(CultureInfo.InvariantCulture, "Size{0}{1}{0}{2}{0}", wordSepChar, _ind, slider.value) + blockSepChar;
         _CS.CustomSendMessageToClient_Method(message);
     }
 
@@ -354,6 +355,8 @@ public class Image_operate : MonoBehaviour
             if (imageMoveTargetSet_flag)
             {
                 Debug.Log("move");
+                // Cleared at once, so a click while the picture moves starts no second move.
+                imageMoveTargetSet_flag = false;
                 StartCoroutine(MoveTargetButtonPos(imageMoveTarget_tf.position, 1f));
             }
         });
@@ -451,7 +454,7 @@ public class Image_operate : MonoBehaviour
             Vector3 ScreenPos = Camera.main.WorldToScreenPoint(this.transform.position);
             ImageTraceManager.SetImageMovePlotValue(_ind,ScreenPos.x, ScreenPos.y);
 
-            string message = string.Format("CharacterImage{0}{1}{2}{3}{4}{5}{0}",
+            string message = string.Format(CultureInfo.InvariantCulture, "CharacterImage{0}{1}{2}{3}{4}{5}{0}",
                                                 wordSepChar,
                                                 _ind,
                                                 wordSepChar,

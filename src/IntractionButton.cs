@@ -225,7 +225,6 @@ public class IntractionButton : EventTrigger
         {
             Debug.Log("_img Return");
             _btn.interactable = false;
-            _img.color = TransColor;
             _backgroundimg.color = TransColor;
             return;
         }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -50,9 +51,9 @@ public class IntractionManager : MonoBehaviour
 
         async void CreateSprite(String path)
         {
-            // Takes the text after the first dot. The caller admits only names with exactly one
-            // dot, so this is the extension.
-            String format = path.Split('.')[1];
+            // Takes the text after the last dot: the path starts with ".\", and the caller admits
+            // only names with exactly one dot, so this is the extension.
+            String format = path.Substring(path.LastIndexOf('.') + 1);
             // Captured on the calling thread so texture and sprite work can be posted back. Unity
             // objects must be made on the main thread.
             var main_thread = SynchronizationContext.Current;
@@ -100,11 +101,12 @@ public class IntractionManager : MonoBehaviour
                         bin.Close();
                         stream.Close();
                         var tex = new Texture2D(1, 1);
+                        // LoadImage replaces the 1x1 texture with the decoded size, so the Rect
+                        // below uses the real width and height. It comes before the texture is
+                        // made unreadable.
+                        tex.LoadImage(bytes);
                         tex.Compress(true);
                         tex.Apply(false, true);
-                        // LoadImage replaces the 1x1 texture with the decoded size, so the Rect
-                        // below uses the real width and height.
-                        tex.LoadImage(bytes);
                         sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
                         // 終わったら削除
                         System.IO.File.Delete(_savePath);
@@ -450,11 +452,9 @@ public class IntractionManager : MonoBehaviour
                             if (num + 1 < drp.options.Count)
                             {
                                 drp.value = num + 1;
-                                // This stores a TMP_Text object under the same key that is later
-                                // loaded as a string. The string save in
-                                // IntractionManagement_DrpdownValueChange overwrites it once
-                                // buttons exist.
-                                SaveGame.Save<TMP_Text>(IntractionManagementDropdownValue_SavePath + num2.ToString(), drp.captionText);
+                                // The caption text is stored, as IntractionManagement_DrpdownValueChange
+                                // stores it once buttons exist.
+                                SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + num2.ToString(), drp.captionText.text);
                             }
                             else
                             {
@@ -902,7 +902,7 @@ public class IntractionManager : MonoBehaviour
             yield return particle_pos;
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x + wordSepChar + particle_pos.y + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -919,7 +919,7 @@ public class IntractionManager : MonoBehaviour
             particle.Play();
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x + wordSepChar + particle_pos.y + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -934,7 +934,7 @@ public class IntractionManager : MonoBehaviour
             particle.Play();
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x + wordSepChar + particle_pos.y + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -950,7 +950,7 @@ public class IntractionManager : MonoBehaviour
 
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x + wordSepChar + particle_pos.y + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -976,7 +976,7 @@ public class IntractionManager : MonoBehaviour
 
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x + wordSepChar + particle_pos.y + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
             _CS.CustomSendMessageToClient_Method(s);
 
             StartCoroutine(particle.GetComponent<PuyoManagement>().MoveIntraction_Position(_case));
@@ -1085,15 +1085,16 @@ public class IntractionManager : MonoBehaviour
         switch(_case)
         {
             
+            // Option 0 is "None", so option k is data index k-1.
             case 0:
 
-                return UserImageData_List[dp.value].sprite;
+                return dp.value == 0 ? null : defaultSound_Sprite;
 
             case 1:
 
-                return defaultIntraction_Sprite[dp.value];
+                return dp.value == 0 ? null : defaultIntraction_Sprite[dp.value - 1];
             case 2:
-                return UserImageData_List[dp.value].sprite;
+                return dp.value == 0 ? null : UserImageData_List[dp.value - 1].sprite;
         }
 
         return null;
@@ -1208,18 +1209,18 @@ public class IntractionManager : MonoBehaviour
             List<int> keys_sound = SoundPlotDatas_Dic.Keys.ToList();
             for (int i = 0; i < keys_sound.Count; i++)
             {
-                // Sound keys are data indices, used directly as dropdown indices. The header shows
-                // what slot h+1's caption currently reads, not what was clicked.
-                sw.Write(IntractionManagementDropdown_List[keys_sound[i]].captionText.text);
+                // Sound keys are data indices into the sound list, so the header names the sound
+                // that was played.
+                sw.Write(UserAudioData_List[keys_sound[i]]._name);
                 sw.Write(",,,");
             }
             sw.Write(",");
             List<int> keys = IntractionPlotDatas_Dic.Keys.ToList();
             for (int i = 0; i < keys.Count; i++)
             {
-                // Effect plot keys are data indices 0-7; adding obj_h finds their dropdown in the
-                // effect column.
-                sw.Write(IntractionManagementDropdown_List[keys[i] + obj_h].captionText.text);
+                // Effect plot keys are data indices 0-7 into the effect list, so the header names
+                // the effect that was made.
+                sw.Write(UserIntractionData_List[keys[i]]);
                 sw.Write(",,,");
             }
             sw.Write("\n");

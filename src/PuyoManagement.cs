@@ -115,9 +115,9 @@ public class PuyoManagement : MonoBehaviour
                 } else {
                     if (++count > 5) {
                         // In loop mode, after a one-second pause the swing recentres on the
-                        // current position so drift is not undone.
+                        // current position less the swing's len to the right, where it rests now.
                         yield return new WaitForSeconds(1f);
-                        pos = this.transform.position;
+                        pos = this.transform.position - new Vector3(len, 0, 0);
                         anim_x = new AnimationCurve(
                         new Keyframe(0, pos.x + -1 * len),
                         new Keyframe(maxtime, pos.x + len));

@@ -83,6 +83,11 @@ public class VibemanManager_20210716 : MonoBehaviour
     //キャンセルトークン
 
     CancellationTokenSource tokenSource = null;
+    /// <summary>
+    /// The port loop of the last scan; a new scan or probe waits for it, as they share the counters
+    /// and the port.
+    /// </summary>
+    Task scanTask = Task.CompletedTask;
 
     [SerializeField]
     private GameObject vibeman_states;
@@ -204,7 +209,6 @@ public class VibemanManager_20210716 : MonoBehaviour
 
         CancellationToken token = tokenSource.Token;
 
-        vibeFoundFlag = 0;
         VibeManSerch(token);
     }
 
@@ -214,6 +218,11 @@ public class VibemanManager_20210716 : MonoBehaviour
         // Captured before the work moves to the thread pool. After ConfigureAwait(false), the UI
         // update must be posted back through it.
         System.Threading.SynchronizationContext main_thread = System.Threading.SynchronizationContext.Current;
+
+        // A scan still probing a port ends first; one cancelled meanwhile does not start.
+        await scanTask.ContinueWith(_ => { });
+        if (cancelToken.IsCancellationRequested) return;
+        vibeFoundFlag = 0;
 
         Debug.Log("Run");
 
@@ -237,7 +246,7 @@ public class VibemanManager_20210716 : MonoBehaviour
         vibeman_ver = "";
         // A silent port costs about 7.5 s here: a 2 s byte timeout, a 1.5 s delay and two 2 s line
         // reads.
-        await Task.Run(async () =>
+        scanTask = Task.Run(async () =>
         {
             foreach (string _portName in _portList)
             {
@@ -384,13 +393,22 @@ public class VibemanManager_20210716 : MonoBehaviour
                             port.Close();
                             port.Dispose();
                         }
+                        // A kept port reads with the 1 ms timeout, also after a β1 match went
+                        // through the β2 probe.
+                        if (vibeFoundFlag == 1)
+                        {
+                            port.ReadTimeout = 1;
+                        }
                         // In finally so that ports which threw are counted too.
                         number++;
                     }
                     #endregion
                 }
             }
-        }).ConfigureAwait(false);
+        });
+        // A cancelled scan ends here; the scan or probe that cancelled it updates the UI.
+        await scanTask.ContinueWith(_ => { }).ConfigureAwait(false);
+        if (scanTask.IsCanceled) return;
         #endregion
 
         try
@@ -457,7 +475,8 @@ public class VibemanManager_20210716 : MonoBehaviour
 
             Image_Rotation.START_ROTATION_FLAG = false;
 
-            if (tokenSource != null)
+            // Only this scan's own source; a newer scan's stays usable.
+            if (tokenSource != null && tokenSource.Token == cancelToken)
             {
                 tokenSource.Dispose();
                 tokenSource = null;
@@ -558,6 +577,8 @@ public class VibemanManager_20210716 : MonoBehaviour
         SerialPort port = new SerialPort(@"\\.\" + _portName, 9600, Parity.None, 8, StopBits.One);
 
         Image_Rotation.START_ROTATION_FLAG = true;
+        // A scan still probing a port ends first, as it may hold this port.
+        await scanTask.ContinueWith(_ => { });
         #region シリアルポート操作
 
         if (VibemanState.vibe_port != null)
@@ -676,6 +697,11 @@ public class VibemanManager_20210716 : MonoBehaviour
         finally
         {
             Debug.Log("vibefoundflag" + vibeFoundFlag);
+            // A kept port reads with the 1 ms timeout, also after a β1 match.
+            if (_portname != "NotFound_VibeMan")
+            {
+                port.ReadTimeout = 1;
+            }
         }
         #endregion
         #endregion

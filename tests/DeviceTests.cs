@@ -49,6 +49,11 @@ public class DeviceTests : IDisposable
         var none = new App().Start();
         none.Type("wait 1", "click Licence_Yes", "click Option_Tab_0");
         Assert.Contains(@"text=""None""", none.ShowUntil("Vibeman_Channel", "None", 20));
+        // A new scan shows the spinner again.
+        none.Type("click Vibeman_Search", "wait 1");
+        string spinner = none.Show("Vibeman_Spinner");
+        Assert.Contains("[show] Vibeman_Spinner active=True", spinner);
+        Assert.Contains("Image enabled=True", spinner);
         none.Run();
 
         Device("beta1", "");

@@ -34,8 +34,11 @@ public class InteractionTests : IDisposable
         Assert.Matches(@"options=\[None, (Drum, Bell|Bell, Drum)\]", o.Show("Slot_Dropdown#1"));
         Assert.Contains("options=[None, FireWorks, Fire, WavePattern, Star, Puyo:Move up, Puyo:Move Down, Puyo:Move Left, Puyo:Move Right]", o.Show("Slot_Dropdown#11"));
         Assert.Matches(@"options=\[None(, (Apple|Bear|Cat|Duck)){4}\]", o.Show("Slot_Dropdown#21"));
-        o.Type("select Slot_Dropdown#22 Apple", "wait 2");
+        o.Type("select Slot_Dropdown#22 Apple", "select Slot_Dropdown#23 Cat", "select Slot_Dropdown#24 Duck", "wait 2");
         Assert.Contains("sprite= 40x20", o.Show("Interaction_Button(Clone)#6/Picture"));
+        // BMP and GIF pictures are read by their own readers.
+        Assert.Contains("sprite= 20x40", o.Show("Interaction_Button(Clone)#9/Picture"));
+        Assert.Contains("sprite= 16x16", o.Show("Interaction_Button(Clone)#12/Picture"));
         p.Type("wait 1");
         Assert.Contains("caption=\"Apple\"", p.Show("Slot_Dropdown#22"));
         Assert.Contains("DropDownCheck OK! ::29", o.Output);

@@ -40,10 +40,10 @@ namespace Gif.Components
             return 0;
         }
 
-        /// <summary>A copy of frame n.</summary>
+        /// <summary>A copy of frame n; frame 0 is the one shown already (and a still GIF has no other).</summary>
         public System.Drawing.Image GetFrame(int n)
         {
-            image.SelectActiveFrame(FrameDimension.Time, n);
+            if (n != 0) image.SelectActiveFrame(FrameDimension.Time, n);
             return new Bitmap(image);
         }
 

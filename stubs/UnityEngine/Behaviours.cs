@@ -76,9 +76,12 @@ namespace UnityEngine
     {
         static int Setting(string name, int fallback) =>
             int.TryParse(Environment.GetEnvironmentVariable(name), out int v) ? v : fallback;
+        /// <summary>As in the engine, the size can only be read on the main thread.</summary>
+        static int MainThreadOnly(int value) =>
+            Player.OnMainThread ? value : throw new InvalidOperationException("Screen can only be called from the main thread.");
         /// <summary>1920x1080 at 96 dpi unless SCREEN_WIDTH, SCREEN_HEIGHT or SCREEN_DPI say otherwise.</summary>
-        public static int width => Setting("SCREEN_WIDTH", 1920);
-        public static int height => Setting("SCREEN_HEIGHT", 1080);
+        public static int width => MainThreadOnly(Setting("SCREEN_WIDTH", 1920));
+        public static int height => MainThreadOnly(Setting("SCREEN_HEIGHT", 1080));
         public static float dpi => Setting("SCREEN_DPI", 96);
     }
 

@@ -42,9 +42,10 @@ namespace UnityEngine
         public void Compress(bool highQuality) { }
         public void ReadPixels(Rect source, int destX, int destY) { }
 
-        /// <summary>Decodes a PNG or JPG and takes its size; false when the bytes are no image.</summary>
+        /// <summary>Decodes a PNG or JPG, as the engine does, and takes its size; false for other bytes.</summary>
         public bool LoadImage(byte[] data)
         {
+            if (data.Length < 2 || !(data[0] == 0x89 && data[1] == 0x50 || data[0] == 0xFF && data[1] == 0xD8)) return false;
             try
             {
                 using (var bmp = new Bitmap(new MemoryStream(data))) SetBitmap(bmp);
