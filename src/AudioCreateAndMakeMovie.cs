@@ -104,12 +104,12 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     /// is written only once they match.
     /// </summary>
     private int audio_async_num;
+    private int audio_async_end;
     /// <summary>
     /// Held while a block is written and while recording stops, so no write is under way when the
     /// header is written.
     /// </summary>
     private readonly object m_lock = new object();
-    private int audio_async_end;
     private int num;
     private int callback_num;
 

@@ -499,6 +499,7 @@ public class GraidingCardCreater : MonoBehaviour
         output_tex.filterMode = FilterMode.Point;
         output_tex.SetPixels(pix_g);
         output_tex.Apply();
+        Destroy(card);
         return output_tex;
     }
 

@@ -27,17 +27,6 @@ public class LinkTests : System.IDisposable
         return (observer, player);
     }
 
-    [Fact]
-    public void CardsAreDrawnWhenTheScreenGivesNoDpi()
-    {
-        System.Environment.SetEnvironmentVariable("SCREEN_DPI", "0");
-        var app = new App().Start();
-        System.Environment.SetEnvironmentVariable("SCREEN_DPI", null);
-        app.Type("wait 1", "click Licence_Yes", "click Someone_Button", "wait 2", "click StartServer_Button", "click Card_Button", "wait 1");
-        Assert.Contains("texture=340x340", app.Show("Server_GradingCard_RawImage_1"));
-        app.Run();
-    }
-
     static string Texture(string shown) => Regex.Match(shown, @"RawImage enabled=True .*texture=(\S+ #\w+)").Groups[1].Value;
 
     [Fact]
@@ -83,6 +72,17 @@ public class LinkTests : System.IDisposable
         Assert.Contains(moved, player.Show("Client_GradingCard_Follow_RawImage_1"));
         player.Run();
         observer.Run();
+    }
+
+    [Fact]
+    public void CardsAreDrawnWhenTheScreenGivesNoDpi()
+    {
+        System.Environment.SetEnvironmentVariable("SCREEN_DPI", "0");
+        var app = new App().Start();
+        System.Environment.SetEnvironmentVariable("SCREEN_DPI", null);
+        app.Type("wait 1", "click Licence_Yes", "click Someone_Button", "wait 2", "click StartServer_Button", "click Card_Button", "wait 1");
+        Assert.Contains("texture=340x340", app.Show("Server_GradingCard_RawImage_1"));
+        app.Run();
     }
 
     [Fact]
