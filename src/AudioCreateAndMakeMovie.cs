@@ -106,8 +106,8 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     private int audio_async_num;
     private int audio_async_end;
     /// <summary>
-    /// Held while a block is written and while recording stops, so no write is under way when the
-    /// header is written.
+    /// Held while a block is written and while recording starts or stops, so no block goes to a
+    /// stream that is not open yet or no longer.
     /// </summary>
     private readonly object m_lock = new object();
     private int num;
@@ -239,9 +239,13 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
             audio_async_end = 0;
 
             Debug.Log("rec started", this);
-            m_isRecording = true;
+            // Under the lock, so no block is written before the new stream is open.
+            lock (m_lock)
+            {
+                m_isRecording = true;
 
-            startWriting(PNC.PathNameConverter(audio_path));
+                startWriting(PNC.PathNameConverter(audio_path));
+            }
         }
     }
 
