@@ -49,17 +49,17 @@ public class DeviceTests : IDisposable
         var none = new App().Start();
         none.Type("wait 1", "click Licence_Yes", "click Option_Tab_0");
         Assert.Contains(@"text=""None""", none.ShowUntil("Vibeman_Channel", "None", 20));
-        // A new scan shows the spinner again.
-        none.Type("click Vibeman_Search", "wait 1");
-        string spinner = none.Show("Vibeman_Spinner");
-        Assert.Contains("[show] Vibeman_Spinner active=True", spinner);
-        Assert.Contains("Image enabled=True", spinner);
         none.Run();
 
         Device("beta1", "");
         var app = new App().Start();
         app.Type("wait 1", "click Licence_Yes", "click Option_Tab_0");
         Assert.Contains(@"text=""1ch""", app.ShowUntil("Vibeman_Channel", "1ch", 15));
+        // A new scan shows the spinner again (the device's port keeps it scanning for seconds).
+        app.Type("click Vibeman_Search", "wait 1");
+        string spinner = app.Show("Vibeman_Spinner");
+        Assert.Contains("[show] Vibeman_Spinner active=True", spinner);
+        Assert.Contains("Image enabled=True", spinner);
         app.Run();
     }
 
