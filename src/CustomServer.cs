@@ -260,7 +260,7 @@ public class CustomServer : Server
         float time = 0;
         float flashTime = 3f;
         const int PING_WAIT_TIME = 2000;
-        while (Server_flag)
+        while (true)
         {
             if (Server_flag)
             {
@@ -294,7 +294,8 @@ public class CustomServer : Server
                 continue;
             }
 
-            await Task.Delay(100);
+            // The server was closed: this loop ends, and a new start starts a new one.
+            break;
         }
     }
 
