@@ -45,11 +45,11 @@ public class ColorPalette
     public Color ReturnColor()
     {
         // Channels map to 0..1, for example 128 becomes about 0.502; alpha stays 1.
-        return new Color((float)red / (float)255, (float)green / (float)255, (float)blue / (float)255);
+        return new Color((float)red / 255, (float)green / 255, (float)blue / 255);
     }
     public Vector3 ReturnValue()
     {
         // Returns raw 0..255 values, the scale the sliders use.
-        return new Vector3((float)red, (float)green, (float)blue);
+        return new Vector3(red, green, blue);
     }
 }

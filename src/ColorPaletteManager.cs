@@ -98,19 +98,19 @@ public class ColorPaletteManager : MonoBehaviour
 
     private void Init_SliderComponent()
     {
-        paletteSlider[0].onValueChanged.AddListener((a) =>
+        paletteSlider[0].onValueChanged.AddListener((value) =>
         {
             // The slider value is read rather than the argument, which is the same whole number
             // here.
             colorPalette.ChangeColor_Red((int)paletteSlider[0].value);
             ChangePaletteImage(colorPalette.ReturnColor());
         });
-        paletteSlider[1].onValueChanged.AddListener((a) =>
+        paletteSlider[1].onValueChanged.AddListener((value) =>
         {
             colorPalette.ChangeColor_Green((int)paletteSlider[1].value);
             ChangePaletteImage(colorPalette.ReturnColor());
         });
-        paletteSlider[2].onValueChanged.AddListener((a) =>
+        paletteSlider[2].onValueChanged.AddListener((value) =>
         {
             colorPalette.ChangeColor_Blue((int)paletteSlider[2].value);
             ChangePaletteImage(colorPalette.ReturnColor());

@@ -51,7 +51,7 @@ public class GazeLinkLine_Create : MonoBehaviour
         if (gazeTrace_Toggle != null)
         {
             gazeTrace_Toggle.isOn = OptionManager.GazeTrace_Flag;
-            gazeTrace_Toggle.onValueChanged.AddListener((bool bb) =>
+            gazeTrace_Toggle.onValueChanged.AddListener((bool isOn) =>
             {
                 gazeLinkLineFlag = gazeTrace_Toggle.isOn;
             });
@@ -118,7 +118,7 @@ public class GazeLinkLine_Create : MonoBehaviour
     {
         if (gazeLinkLineFlag == false) yield break;
         // Bucket = timer / 0.5 s, e.g. 1.3 s gives bucket 2.
-        int tmp = (int)(gazeLinkLineTimer / gazeLinkLineRejectTime);
+        int bucket = (int)(gazeLinkLineTimer / gazeLinkLineRejectTime);
         //（初回向け）前のポイントが更新されていない場合
         if (_oldGazePoint.x == -1f)
         {
@@ -126,7 +126,7 @@ public class GazeLinkLine_Create : MonoBehaviour
         }
         else if (traceCreateCoroutine == null)
         {
-            traceCreateCoroutine = CreateGazeLinkLine(_oldGazePoint, point, tmp);
+            traceCreateCoroutine = CreateGazeLinkLine(_oldGazePoint, point, bucket);
             yield return StartCoroutine(traceCreateCoroutine);
             _oldGazePoint = point;
             traceCreateCoroutine = null;
@@ -154,11 +154,11 @@ public class GazeLinkLine_Create : MonoBehaviour
             {
                 // Past the interval, drop the bucket made that long ago: with interval 3 and timer
                 // 4.2, (4.2-3)/0.5 gives bucket 2.
-                int tmp = (int)((gazeLinkLineTimer - gazeLinkLineInterval) / gazeLinkLineRejectTime);
+                int bucket = (int)((gazeLinkLineTimer - gazeLinkLineInterval) / gazeLinkLineRejectTime);
                 //仮想的な残り時間をキーにしている
-                if (loops != tmp)
+                if (loops != bucket)
                 {
-                    loops = tmp;
+                    loops = bucket;
                     // The key is an int boxed to float; whole numbers match exactly, so lookup
                     // works.
                     if (gazeLinkLineObj_Dic.ContainsKey(loops))
@@ -211,14 +211,14 @@ public class GazeLinkLine_Create : MonoBehaviour
         createObj.transform.SetAsFirstSibling();
         createObj.GetComponent<RectTransform>().sizeDelta = new Vector2(distance,gazeLinkLineSize);
         // The midpoint of the two points: (vec_1+vec_2)/2.
-        createObj.transform.position = new Vector3(vec_1.x - distance_x / 2, vec_1.y - distance_y / 2, (float)0f);
+        createObj.transform.position = new Vector3(vec_1.x - distance_x / 2, vec_1.y - distance_y / 2, 0f);
         // The angle of the segment in degrees, e.g. dx=dy gives 45°.
         createObj.transform.localEulerAngles = new Vector3(0, 0, (Mathf.Atan2(distance_y, distance_x) * (360 / (2 * Mathf.PI))));
         if (!gazeLinkLineObj_Dic.ContainsKey(time))
         {
             gazeLinkLineObj_Dic.Add(time, new List<GameObject>());
         }
-        gazeLinkLineObj_Dic[(float)time].Add(createObj);
+        gazeLinkLineObj_Dic[time].Add(createObj);
         
 
         yield return null;

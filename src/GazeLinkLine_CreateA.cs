@@ -42,7 +42,7 @@ public class GazeLinkLine_CreateA : MonoBehaviour
         gazeLinkLineFlag = true;
         // Setting isOn before the listener is added, so this does not run the listener.
         gazeTrace_Toggle.isOn = true;
-        gazeTrace_Toggle.onValueChanged.AddListener((bool bb) =>
+        gazeTrace_Toggle.onValueChanged.AddListener((bool isOn) =>
         {
             gazeLinkLineFlag = gazeTrace_Toggle.isOn;
         });
@@ -55,7 +55,7 @@ public class GazeLinkLine_CreateA : MonoBehaviour
     {
         if (gazeLinkLineFlag == false) yield break;
         // Time bucket of this segment: elapsed timer / 0.5 s.
-        int tmp = (int)(gazeLinkLineTimer / gazeLinkLineRejectTime);
+        int bucket = (int)(gazeLinkLineTimer / gazeLinkLineRejectTime);
         //（初回向け）前のポイントが更新されていない場合
         if (_oldGazePoint.x == -1f)
         {
@@ -64,7 +64,7 @@ public class GazeLinkLine_CreateA : MonoBehaviour
         else
         {
             // No in-progress guard here, so overlapping calls can each add a segment.
-            yield return StartCoroutine(CreateGazeLinkLine(_oldGazePoint, point, tmp));
+            yield return StartCoroutine(CreateGazeLinkLine(_oldGazePoint, point, bucket));
             _oldGazePoint = point;
         }
 
@@ -79,12 +79,12 @@ public class GazeLinkLine_CreateA : MonoBehaviour
             if (gazeLinkLineTimer >= gazeLinkLineInterval)
             {
                 // Bucket made one interval ago, e.g. interval 2 and timer 3.1 gives bucket 2.
-                int tmp = (int)((gazeLinkLineTimer - gazeLinkLineInterval) / gazeLinkLineRejectTime);
+                int bucket = (int)((gazeLinkLineTimer - gazeLinkLineInterval) / gazeLinkLineRejectTime);
                 //仮想的な残り時間をキーにしている
-                if (loops != tmp)
+                if (loops != bucket)
                 {
-                    Debug.Log("loops:" + tmp);
-                    loops = tmp;
+                    Debug.Log("loops:" + bucket);
+                    loops = bucket;
                     if (gazeLinkLineObj_Dic.ContainsKey(loops))
                     {
                         Debug.Log("Destroy!");
@@ -133,14 +133,14 @@ public class GazeLinkLine_CreateA : MonoBehaviour
         createObj.transform.SetAsFirstSibling();
         // Thickness is fixed at 5 px here, unlike the option-driven width in GazeLinkLine_Create.
         createObj.GetComponent<RectTransform>().sizeDelta = new Vector2(distance, 5);
-        createObj.transform.position = new Vector3(vec_1.x - distance_x / 2, vec_1.y - distance_y / 2, (float)0f);
+        createObj.transform.position = new Vector3(vec_1.x - distance_x / 2, vec_1.y - distance_y / 2, 0f);
         createObj.transform.localEulerAngles = new Vector3(0, 0, (Mathf.Atan2(distance_y, distance_x) * (360 / (2 * Mathf.PI))));
 
         if (!gazeLinkLineObj_Dic.ContainsKey(time))
         {
             gazeLinkLineObj_Dic.Add(time, new List<GameObject>());
         }
-        gazeLinkLineObj_Dic[(float)time].Add(createObj);
+        gazeLinkLineObj_Dic[time].Add(createObj);
 
 
         yield return null;
