@@ -534,7 +534,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     {
         _camera = Camera.main;
 
-        float fps_wait = 1.0f / 30.0f;
+        float fps_wait = 1.0f / fps;
 
         string path = @".\YOUR_RECORD\" + date + @"\";
         while (true)
@@ -730,7 +730,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     /// <summary>
     /// Counts the captures that have ended; they end on pool threads, so atomically.
     /// </summary>
-    void CorutineCallback(int callback)
+    void CorutineCallback(int num)
     {
         Interlocked.Increment(ref callback_num);
     }
@@ -750,7 +750,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
             if (callback_num == num)
             {
                 yield return CountScreenShotData();
-                Weltalix_Converter();
+                FFmpeg_Converter();
                 break;
             }
             else
@@ -771,7 +771,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         DirectoryInfo delete_directory = new DirectoryInfo(@".\YOUR_RECORD\" + date);
         countphoto = 0;
 
-        foreach (FileInfo item2 in delete_directory.EnumerateFiles())
+        foreach (FileInfo file in delete_directory.EnumerateFiles())
         {
             countphoto++;
         }
@@ -838,7 +838,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
     /// Runs ffmpeg on a worker thread and shows the timeout countdown. Both deletes remove the
     /// frame folder whether or not encoding succeeded.
     /// </summary>
-    public async void Weltalix_Converter()
+    public async void FFmpeg_Converter()
     {
 
 
@@ -856,12 +856,12 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         Debug.Log("calc_gametime " + calc_gametime.ToString());
         // Frame rate equals frames over the seconds played, e.g. 300 frames over 10.9 s gives
         // 27.52 fps, so the movie lasts as long as the sound.
-        float gametime_int = calc_gametime;
-        float f = (float)(countphoto) / gametime_int;
-        Debug.Log(gametime_int);
+        float gametime = calc_gametime;
+        float f = countphoto / gametime;
+        Debug.Log(gametime);
 
         string force = " -y";
-        string version = " -v error";
+        string loglevel = " -v error";
         string framerate = " -framerate " + f.ToString("F2");
         string format = " -f mp4";
         // Reading starts at 00001.png, so frame 00000 is left out of the movie.
@@ -875,7 +875,7 @@ public class AudioCreateAndMakeMovie : MonoBehaviour
         string mergename = " \"" + PNC.PathNameConverter(@".\YOUR_RECORD\" + date + @".mp4") + "\"";
         string scale = " -s " + res.x.ToString() + @"x" + res.y.ToString();
         string option = " -threads 0"
-            + force + version + framerate + startnum + inputpath + wave
+            + force + loglevel + framerate + startnum + inputpath + wave
             + format + codec + ar + rate + scale + pixfmt +
             " -vsync 1 -preset veryfast -crf 35" + mergename;
         System.IO.Directory.GetCurrentDirectory();

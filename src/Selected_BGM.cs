@@ -167,7 +167,7 @@ public class Selected_BGM : MonoBehaviour
     /// </summary>
     private IEnumerator CreateBGMEntry()
     {
-        List<string> num_list = sceneBGMEntry.ToList();
+        List<string> scene_name_list = sceneBGMEntry.ToList();
         foreach (string name in sceneBGMEntry)
         {
             GameObject bgmdropobj_instan = Instantiate(bgmDropdownObj);
@@ -196,11 +196,11 @@ public class Selected_BGM : MonoBehaviour
             {
                 BayatGames.SaveGameFree.SaveGame.Save(bgm_name_data + name, drp.captionText.text);
                 Debug.Log("bgm_name_data-> " + drp.captionText.text + ":" +
-                          num_list.IndexOf(name).ToString());
+                          scene_name_list.IndexOf(name).ToString());
 
-                // num_list.IndexOf(name) gives the scene's slot; with duplicate scene names it
+                // scene_name_list.IndexOf(name) gives the scene's slot; with duplicate scene names it
                 // always resolves to the first one.
-                StartCoroutine(TestBGM_Play(num_list.IndexOf(name), drp.value));
+                StartCoroutine(TestBGM_Play(scene_name_list.IndexOf(name), drp.value));
             });
             
             // Runs once per scene in order, so bgmDropdownValue_List index i matches
