@@ -273,7 +273,7 @@ public class CustomClient : Client
         for (int i = 0; i < blocks.Length; i++)
         {
             // カード
-            SomethingMethod(blocks[i]);
+            HandleBlock(blocks[i]);
         }
     }
     /// <summary>
@@ -282,7 +282,7 @@ public class CustomClient : Client
     /// and an existing name must not contain it. A trailing '#' leaves an empty last block, which
     /// matches nothing.
     /// </summary>
-    void SomethingMethod(string msg)
+    void HandleBlock(string msg)
     {
         // Client起動中の処理
         if (msg.Contains("Card"))
@@ -346,8 +346,8 @@ public class CustomClient : Client
                 Client_TotalTime2 = Mouse_OnTime2.Mouse_Time2;
                 // Reply format: "Time@t1@t2@#". Both times are written culture-invariant, as
                 // every number that crosses the link is.
-                string msg2 = string.Format(CultureInfo.InvariantCulture, "Time{0}{1}{0}{2}{0}", wordSepChar, Client_TotalTime1, Client_TotalTime2) + blockSepChar;
-                CustomSendMessageToServer(msg2);
+                string reply = string.Format(CultureInfo.InvariantCulture, "Time{0}{1}{0}{2}{0}", wordSepChar, Client_TotalTime1, Client_TotalTime2) + blockSepChar;
+                CustomSendMessageToServer(reply);
             }
         }
         if (msg.Contains("Fon"))
@@ -426,12 +426,12 @@ public class CustomClient : Client
         if (msg.Contains("PuyoS"))
         {
             float Puyo_x, Puyo_y;
-            string msg1 = msg.Split(wordSepChar)[0];
+            string firstWord = msg.Split(wordSepChar)[0];
             Puyo_x = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
             Puyo_y = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
             // The first word carries a suffix after '%'. For example "PuyoS%2@x@y" selects
             // particle number 4 + 2 = 6. Numbers 0–3 belong to Fireworks, FireS, Cirlce and StarS.
-            _IM.IntractionParticleNumber_Int = 4 + int.Parse(msg1.Split('%')[1]);
+            _IM.IntractionParticleNumber_Int = 4 + int.Parse(firstWord.Split('%')[1]);
             StartCoroutine(_IM.CreateParticle_Receive(Puyo_x, Puyo_y));
         }
         if (msg.Contains("Character:on"))
@@ -483,8 +483,8 @@ public class CustomClient : Client
         if (msg.Contains("Output"))
         {
             // Answers an Output command with "Input#".
-            string msg1 = "Input" + blockSepChar;
-            CustomSendMessageToServer(msg1);
+            string reply = "Input" + blockSepChar;
+            CustomSendMessageToServer(reply);
         }
         if (msg.Contains("BackGround"))
         {

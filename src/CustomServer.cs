@@ -245,7 +245,7 @@ public class CustomServer : Server
         extendUI_toggle.onValueChanged.AddListener((a) =>
         {
             // Sends the toggle state, e.g. "UI@True@#", so the client mirrors the extended UI.
-            string str = string.Format("UI@{0}@", extendUI_toggle.isOn) + '#';
+            string str = string.Format("UI@{0}@", extendUI_toggle.isOn) + blockSepChar;
             CustomSendMessageToClient(str);
         });
     }
@@ -270,11 +270,11 @@ public class CustomServer : Server
                 if (time > flashTime)
                 {
                     time = 0;
-                    string str = "Output" + '#';
+                    string str = "Output" + blockSepChar;
 
                     CustomSendMessageToClient(str);
                     connectionCheckFlag = false;
-                    // connectionCheckFlag is cleared just before this wait. SomethingMethod sets
+                    // connectionCheckFlag is cleared just before this wait. HandleBlock sets
                     // it again on any incoming block.
                     await Task.Delay(PING_WAIT_TIME);
                     if (!connectionCheckFlag)
@@ -315,7 +315,7 @@ public class CustomServer : Server
             {
                 return connectionState;
             }
-            string str = "Output" + '#';
+            string str = "Output" + blockSepChar;
             CustomSendMessageToClient(str);
             string _echo = await Task.Run(() => CmdProcess.PingProc(c_ip));
             connectionCheckReport_Canvas.enabled = true;
@@ -385,7 +385,7 @@ public class CustomServer : Server
             Vector3 this_place = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             // Sends the world coordinates to the client so the same burst is played at the
             // matching spot there.
-            string str = string.Format(CultureInfo.InvariantCulture, "Fireworks@{0}@{1}@", this_place.x, this_place.y) + '#';
+            string str = string.Format(CultureInfo.InvariantCulture, "Fireworks@{0}@{1}@", this_place.x, this_place.y) + blockSepChar;
             CustomSendMessageToClient(str);
             GameObject Fireworks = Instantiate(Fireworks_Particle);
             Fireworks.transform.position = new Vector3(this_place.x, this_place.y, 0);
@@ -409,7 +409,7 @@ public class CustomServer : Server
             }
             // Follow_type is used directly as an index and must stay within graidingCardFollowObj.
             graidingCardFollowObj[Follow_operate.Follow_type].GetComponent<RectTransform>().SetAsLastSibling();
-            string strw = string.Format(CultureInfo.InvariantCulture, "Follow@{0}@{1}@{2}@", Follow_operate.Follow_type, Follow_operate.Image_position.x, Follow_operate.Image_position.y) + '#';
+            string strw = string.Format(CultureInfo.InvariantCulture, "Follow@{0}@{1}@{2}@", Follow_operate.Follow_type, Follow_operate.Image_position.x, Follow_operate.Image_position.y) + blockSepChar;
             CustomSendMessageToClient(strw);
         }
 
@@ -443,7 +443,7 @@ public class CustomServer : Server
         if (Gaze_on == 0)
         {
             //変更点=============================
-            string str = "GazePlot:on" + '#';
+            string str = "GazePlot:on" + blockSepChar;
             CustomSendMessageToClient(str);
             Gaze_on = 1;
             m_StartGazeButton.GetComponentInChildren<Text>().text = "Stop";
@@ -468,7 +468,7 @@ public class CustomServer : Server
         else if (Gaze_on == 1)
         {
             //変更点=========================================
-            string str = "GazePlot:off" + '#';
+            string str = "GazePlot:off" + blockSepChar;
             CustomSendMessageToClient(str);
             Gaze_on = 2;
             m_StartGazeButton.GetComponentInChildren<Text>().text = "Clear";
@@ -507,7 +507,7 @@ public class CustomServer : Server
             {
                 //変更点======================================                
                 //---------------- Man--------------------->
-                string str = string.Format("Card@{0}@{1}@", 6, Card_type) + '#';
+                string str = string.Format("Card@{0}@{1}@", 6, Card_type) + blockSepChar;
                 CustomSendMessageToClient(str);
                 // The plain texture is made once in SetGraidingCard.
                 graidingCardObj[0].texture = plain_graidingCard_Tex;
@@ -517,7 +517,7 @@ public class CustomServer : Server
             {
                 //変更点=================================
                 //--------------- Woman------------------------->
-                string str = string.Format("Card@{0}@{1}@", Card_type, 6) + '#';
+                string str = string.Format("Card@{0}@{1}@", Card_type, 6) + blockSepChar;
                 CustomSendMessageToClient(str);
                 graidingCardObj[1].texture = plain_graidingCard_Tex;
                 graidingCardObj[0].texture = _graidingCardCreater.CreateGradingCard(card_SightValue[Card_type]);
@@ -535,7 +535,7 @@ public class CustomServer : Server
             if (Follow_on)
             {
                 //変更点============================
-                string str = "Foff" + '#';
+                string str = "Foff" + blockSepChar;
                 CustomSendMessageToClient(str);
                 for (int i = 0; i < graidingCardFollowObj.Length; i++)
                 {
@@ -550,7 +550,7 @@ public class CustomServer : Server
         else if (Card_on)
         {
             //変更点==========================
-            string str = "Coff" + '#';
+            string str = "Coff" + blockSepChar;
             CustomSendMessageToClient(str);
             //-----------------------------------
             for (int i = 0; i < graidingCardObj.Length; i++)
@@ -596,7 +596,7 @@ public class CustomServer : Server
         if (!Follow_on)
         {
             //変更点===========================
-            string str = string.Format("Fon@{0}@", Card_type) + '#';
+            string str = string.Format("Fon@{0}@", Card_type) + blockSepChar;
             CustomSendMessageToClient(str);
             //------------------------------------
             graidingCardFollowObj[0].texture = _graidingCardCreater.CreateGradingCard(card_SightValue[Card_type]);
@@ -614,7 +614,7 @@ public class CustomServer : Server
             if (Card_on)
             {
                 //変更点=========================
-                str = "Coff" + '#';
+                str = "Coff" + blockSepChar;
                 CustomSendMessageToClient(str);
                 //------------------------------------------
                 for (int i = 0; i < graidingCardObj.Length; i++)
@@ -629,7 +629,7 @@ public class CustomServer : Server
         else
         {
             //変更点==========================
-            string str = "Foff" + '#';
+            string str = "Foff" + blockSepChar;
             CustomSendMessageToClient(str);
             for (int i = 0; i < graidingCardFollowObj.Length; i++)
             {
@@ -708,10 +708,10 @@ public class CustomServer : Server
         // Server reports each message here, and one message can carry several '#'-terminated
         // blocks. Each block is dispatched on its own. The trailing '#' that every sender appends
         // always leaves a final empty block, which matches none of the branches below.
-        string[] splitMsgByDrillsFormat = msg.Split(blockSepChar, System.StringSplitOptions.None);
-        for (int i = 0; i < splitMsgByDrillsFormat.Length; i++)
+        string[] blocks = msg.Split(blockSepChar, System.StringSplitOptions.None);
+        for (int i = 0; i < blocks.Length; i++)
         {
-            SomethingMethod(splitMsgByDrillsFormat[i]);
+            HandleBlock(blocks[i]);
         }
     }
 
@@ -721,7 +721,7 @@ public class CustomServer : Server
     /// Later checks ("Input", "mDistance", "ParamWPF") run for every block. Field indexes after
     /// Split('@') differ between the '!' form and the plain form, e.g. Tag is [4] versus [1].
     /// </summary>
-    void SomethingMethod(string msg)
+    void HandleBlock(string msg)
     {
         //Tobii Data Analysis
         if (msg.Contains("!"))
@@ -732,8 +732,8 @@ public class CustomServer : Server
             {
                 // Field 0 is the "Mouse Pos" label, so X and Y sit at indexes 1 and 2. Numbers
                 // cross the link culture-invariant, so both sides read them alike.
-                clientPosX = float.Parse(msg.Split('@')[1], CultureInfo.InvariantCulture);
-                clientPosY = float.Parse(msg.Split('@')[2], CultureInfo.InvariantCulture);
+                clientPosX = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+                clientPosY = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
                 Vector3 checkPos = Camera.main.WorldToScreenPoint(new Vector3(clientPosX, clientPosY, 0));
                 m_ClientMousePosText.text = 
                     "Viewpoint coordinates　X=" + checkPos.x.ToString("N0") + ", Y=" + checkPos.y.ToString("N0");
@@ -745,9 +745,9 @@ public class CustomServer : Server
                 // sample spacing. The GameTime entries are therefore approximate.
                 timer += Time.deltaTime;
                 GazeView.GameTime.Add(timer);
-                Data_List.Add(new Data(msg.Split('@')[4], float.Parse(msg.Split('@')[5], CultureInfo.InvariantCulture)));
-                clientPosX = float.Parse(msg.Split('@')[6], CultureInfo.InvariantCulture);
-                clientPosY = float.Parse(msg.Split('@')[7], CultureInfo.InvariantCulture);
+                Data_List.Add(new Data(msg.Split(wordSepChar)[4], float.Parse(msg.Split(wordSepChar)[5], CultureInfo.InvariantCulture)));
+                clientPosX = float.Parse(msg.Split(wordSepChar)[6], CultureInfo.InvariantCulture);
+                clientPosY = float.Parse(msg.Split(wordSepChar)[7], CultureInfo.InvariantCulture);
                 Vector3 chec = Camera.main.WorldToScreenPoint(new Vector3(clientPosX, clientPosY, 0));
                 m_ClientMousePosText.text = "Viewpoint coordinates　X=" + chec.x.ToString("N0") + ", Y=" + chec.y.ToString("N0");
                 StartCoroutine(_GLLC.GazeLinkLineManager(new Vector2(chec.x, chec.y)));
@@ -782,9 +782,9 @@ public class CustomServer : Server
         {
             timer += Time.deltaTime;
             GazeView.GameTime.Add(timer);
-            Data_List.Add(new Data(msg.Split('@')[1], float.Parse(msg.Split('@')[2], CultureInfo.InvariantCulture)));
-            clientPosX = float.Parse(msg.Split('@')[3], CultureInfo.InvariantCulture);
-            clientPosY = float.Parse(msg.Split('@')[4], CultureInfo.InvariantCulture);
+            Data_List.Add(new Data(msg.Split(wordSepChar)[1], float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture)));
+            clientPosX = float.Parse(msg.Split(wordSepChar)[3], CultureInfo.InvariantCulture);
+            clientPosY = float.Parse(msg.Split(wordSepChar)[4], CultureInfo.InvariantCulture);
             Vector3 chec = Camera.main.WorldToScreenPoint(new Vector3(clientPosX, clientPosY, 0));
             m_ClientMousePosText.text = "Viewpoint coordinates　X=" + chec.x.ToString("N0") + ", Y=" + chec.y.ToString("N0");
             StartCoroutine(_GLLC.GazeLinkLineManager(new Vector2(chec.x, chec.y)));
@@ -812,8 +812,8 @@ public class CustomServer : Server
             // arrive in follow mode are ignored.
             if (Card_on)
             {
-                Server_TotalTime1 = float.Parse(msg.Split('@')[1], CultureInfo.InvariantCulture);
-                Server_TotalTime2 = float.Parse(msg.Split('@')[2], CultureInfo.InvariantCulture);
+                Server_TotalTime1 = float.Parse(msg.Split(wordSepChar)[1], CultureInfo.InvariantCulture);
+                Server_TotalTime2 = float.Parse(msg.Split(wordSepChar)[2], CultureInfo.InvariantCulture);
                 TotalTime1_txt.text = Server_TotalTime1.ToString("N2") + "[s]";
                 TotalTime2_txt.text = Server_TotalTime2.ToString("N2") + "[s]";
                 // Percent = part / (part1 + part2) * 100. For example, 3 s and 1 s give 75.0% and
@@ -839,13 +839,13 @@ public class CustomServer : Server
         //Distance Check Client 
         if (msg.Contains("mDistance"))
         {
-            eyePosZ = new Vector2(float.Parse(msg.Split('@')[1]), float.Parse(msg.Split('@')[2]));
+            eyePosZ = new Vector2(float.Parse(msg.Split(wordSepChar)[1]), float.Parse(msg.Split(wordSepChar)[2]));
             Debug.Log("eyePosZ" + eyePosZ);
         }
         //Tobii Log Data
         if (msg.Contains("EyeMoTMouse"))
         {
-            string type = msg.Split('@')[1];
+            string type = msg.Split(wordSepChar)[1];
             switch (type)
             {
                 //HeatMap
@@ -887,10 +887,10 @@ public class CustomServer : Server
     }
     void TobiiDataSepManage(string msg)
     {
-        string[] splitMsgByDrillsFormat = msg.Split(blockSepChar, System.StringSplitOptions.None);
-        for (int i = 0; i < splitMsgByDrillsFormat.Length; i++)
+        string[] blocks = msg.Split(blockSepChar, System.StringSplitOptions.None);
+        for (int i = 0; i < blocks.Length; i++)
         {
-            TobiiDataManage(splitMsgByDrillsFormat[i]);
+            TobiiDataManage(blocks[i]);
         }
     }
     /// <summary>
@@ -898,7 +898,7 @@ public class CustomServer : Server
     /// </summary>
     void TobiiDataManage(string msg)
     {
-        string type = msg.Split('@')[1];
+        string type = msg.Split(wordSepChar)[1];
         switch (type)
         {
             //HeatMap
@@ -975,7 +975,7 @@ public class CustomServer : Server
         _networkInterfaces.Clear();
 
         var interfaces = NetworkInterface.GetAllNetworkInterfaces();
-        bool flag = false;
+        bool flagPriorityInterface = false;
         foreach (NetworkInterface i in interfaces)
         {
             foreach (UnicastIPAddressInformation ip in i.GetIPProperties().UnicastAddresses)
@@ -998,13 +998,13 @@ public class CustomServer : Server
                     {
                         _ipAddress = ip.Address.ToString();
                         _selectNetworkInterfaceDropdown.value = _selectNetworkInterfaceDropdown.options.Count - 1;
-                        flag = true;
+                        flagPriorityInterface = true;
                     }
                     _selectNetworkInterfaceDropdown.RefreshShownValue();
                 }
             }
         }
-        if (!flag)
+        if (!flagPriorityInterface)
         {//指定のインターフェースが見つからない場合optionsの0番を設定
             if (_selectNetworkInterfaceDropdown.options.Count > 0 && _ipAddress == string.Empty)
             {
@@ -1063,10 +1063,10 @@ public class CustomServer : Server
         {
             Vector3 Screenpos = new Vector3(Gazepos.x, Gazepos.y, 0);
             Vector3 Worldpos = Camera.main.ScreenToWorldPoint(Screenpos);
-            // The message is built in the '!' format so that SomethingMethod takes its "Mouse Pos"
+            // The message is built in the '!' format so that HandleBlock takes its "Mouse Pos"
             // path. With no '#' split, the block ends with "sub#", which does not match "ObjT".
-            string msg = (string.Format(CultureInfo.InvariantCulture, "Mouse Pos@{0}@{1}@", Worldpos.x, Worldpos.y)+'!'+"sub")+'#';
-            SomethingMethod(msg);
+            string msg = (string.Format(CultureInfo.InvariantCulture, "Mouse Pos@{0}@{1}@", Worldpos.x, Worldpos.y)+'!'+"sub")+blockSepChar;
+            HandleBlock(msg);
             Debug.Log("Here");
             // Samples are logged only while gaze plotting is running (state 1).
             if (Gaze_on == 1)
@@ -1083,10 +1083,10 @@ public class CustomServer : Server
     }
     public void StandAloneLog(string msg)
     {
-        string[] splitMsgByDrillsFormat = msg.Split(blockSepChar, System.StringSplitOptions.None);
-        for (int i = 0; i < splitMsgByDrillsFormat.Length; i++)
+        string[] blocks = msg.Split(blockSepChar, System.StringSplitOptions.None);
+        for (int i = 0; i < blocks.Length; i++)
         {
-            SomethingMethod(splitMsgByDrillsFormat[i]);
+            HandleBlock(blocks[i]);
         }
     }
 }
