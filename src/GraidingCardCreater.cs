@@ -125,7 +125,7 @@ public class GraidingCardCreater : MonoBehaviour
     public void MoveGradingCard_Process(string data)
     {
         // Expects at least one '@' in data; only the field after the first '@' is forwarded.
-        var data_array = data.Split('@');
+        var data_array = data.Split(wordSepChar);
         cmdprocess.StandardInput.WriteLine($"Move:{data_array[1]}");
         Debug.Log($"process::{data}");
     }
@@ -142,9 +142,9 @@ public class GraidingCardCreater : MonoBehaviour
             UnityEngine.Debug.Log("Proc::" + data);
 
             // Only "Matrix@..." lines are relayed, with '#' appended as the block terminator.
-            if (data.Split('@')[0] == "Matrix")
+            if (data.Split(wordSepChar)[0] == "Matrix")
             {
-                _CS.CustomSendMessageToClient_Method(data + "#");
+                _CS.CustomSendMessageToClient_Method(data + blockSepChar);
             }
         }
     }
@@ -173,12 +173,12 @@ public class GraidingCardCreater : MonoBehaviour
         // datalist's display row, filled in Awake, scales the card.
         float pow = (float)(datalist[0][0] / display_inchi);
 
-        float x = (float)grading_value;//判定カードの大きさ
+        float x = grading_value;//判定カードの大きさ
         x *= pow;
 
         // Overwrites the scaled value, so the card size is always grading_value and pow only
         // appears in the log.
-        x = (float)grading_value;
+        x = grading_value;
 
         float y = x;
 
@@ -193,10 +193,10 @@ public class GraidingCardCreater : MonoBehaviour
 
         float pow = (float)(datalist[0][0] / display_inchi);
 
-        float x = (float)grading_value;//判定カードの大きさ
+        float x = grading_value;//判定カードの大きさ
         x *= pow;
 
-        x = (float)grading_value;
+        x = grading_value;
         Debug.Log($"pow:{pow} x:{x}");
         return CreateCard_NewStyle3();
     }
@@ -205,10 +205,10 @@ public class GraidingCardCreater : MonoBehaviour
     {
         float pow = (float)(datalist[0][0] / display_inchi);
 
-        float x = (float)grading_value;//判定カードの大きさ
+        float x = grading_value;//判定カードの大きさ
         x *= pow;
 
-        x = (float)grading_value;
+        x = grading_value;
 
         float y = x;
 
@@ -225,7 +225,7 @@ public class GraidingCardCreater : MonoBehaviour
         int zoom = 1;
 
         // With a 96 dpi screen: 3.5433 * 96 = 340 px square.
-        int pw = pixelCalc((float)(graidingCard_R_inchi)) * zoom;
+        int pw = pixelCalc(graidingCard_R_inchi) * zoom;
         Texture2D card = new Texture2D(pw, pw);
 
         card.filterMode = FilterMode.Point;
@@ -271,8 +271,8 @@ public class GraidingCardCreater : MonoBehaviour
         {
             // Casting to int truncates the offset, so left stripes can shift up to one pixel
             // relative to the right side.
-            float x_s = (float)(x_s_min - (int)(length_p * ((2 * i) + 2)));
-            float x_e = (float)(x_s + length_p);
+            float x_s = x_s_min - (int)(length_p * ((2 * i) + 2));
+            float x_e = x_s + length_p;
 
             if (x_s < 0)
             {
@@ -366,8 +366,8 @@ public class GraidingCardCreater : MonoBehaviour
 
         card.filterMode = FilterMode.Point;
 
-        int half_x = (int)(pw / 2);
-        int half_y = (int)(pw / 2);
+        int half_x = pw / 2;
+        int half_y = pw / 2;
 
         Color[] pix = card.GetPixels();//テクスチャ配列
         Color[] pix_g = new Color[pix.Length];
@@ -379,7 +379,7 @@ public class GraidingCardCreater : MonoBehaviour
         {
             cicle_len++;
         }
-        var test = graidingCard_R_mm % graidingCard_cpmm;//縞に満たない部分を計算
+        var stripeRemainder = graidingCard_R_mm % graidingCard_cpmm;//縞に満たない部分を計算
 
         UnityEngine.Debug.Log("cicle_a(int):" + cicle_len + "(float):" + graidingCard_R_mm / graidingCard_cpmm);//縞に満たない部分を表示
 
@@ -442,7 +442,7 @@ public class GraidingCardCreater : MonoBehaviour
                     // never drawn.
                     if (xe > grading_value)
                     {
-                        xe = (float)grading_value;
+                        xe = grading_value;
                     }
 
                     white_posx[i] = new Vector2(xs, xe);
@@ -455,7 +455,7 @@ public class GraidingCardCreater : MonoBehaviour
                     }
                     if (xs > grading_value)
                     {
-                        xs = (float)grading_value;
+                        xs = grading_value;
                     }
 
                     white_posx[i] = new Vector2(xe, xs);
@@ -505,7 +505,7 @@ public class GraidingCardCreater : MonoBehaviour
 
     float pixelCalc_F(float inchi)
     {
-        float value = (float)(inchi * screen_dpi);
+        float value = inchi * screen_dpi;
         UnityEngine.Debug.Log("Value:" + value);
 
         return value;
@@ -530,19 +530,19 @@ public class GraidingCardCreater : MonoBehaviour
     Sprite CreateCard(Vector2 pivot)
     {
         int pw = pixelCalc(graidingCard_R_inchi);
-        return Sprite.Create(CreateCard(), new Rect(0.0f, 0.0f, (float)pw, (float)pw), pivot);
+        return Sprite.Create(CreateCard(), new Rect(0.0f, 0.0f, pw, pw), pivot);
     }
 
     float SightToCardStripesCalc(float sight)
     {
         // Reciprocal of decimal acuity (minimum angle of resolution in arcminutes), e.g. sight 1.0
         // gives 1.
-        float logMAR = 1 / (float)sight;//視力をLogMARチャートの基準にて計算
+        float logMAR = 1 / sight;//視力をLogMARチャートの基準にて計算
         // Cycles per degree: 60 arcmin over one cycle of two stripes, e.g. 1.0 gives 30.
-        float visual_angle = ((float)60 / ((float)logMAR * 2));
+        float visual_angle = (60 / (logMAR * 2));
         // Cycle length in mm at the viewing distance using 57.2 cm per degree: 50 / (30 * 57.2) *
         // 10 = 0.291 mm.
-        float card_sycle = (float)gradingCard_Distance_cm / (visual_angle * 57.2f) * 10;
+        float card_sycle = gradingCard_Distance_cm / (visual_angle * 57.2f) * 10;
         UnityEngine.Debug.Log("card_sprite_sycle (float):" + card_sycle + " (int):" + ((int)card_sycle));
 
         // One stripe is half a cycle, about 0.146 mm for sight 1.0.

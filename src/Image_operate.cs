@@ -350,8 +350,8 @@ public class Image_operate : MonoBehaviour
 
         imageMoveTargetBtn.onClick.AddListener(() =>
         {
-            // This only runs once a target has been dropped, because test() sets the flag after
-            // the drag ends.
+            // This only runs once a target has been dropped, because SetImageMoveTarget() sets the
+            // flag after the drag ends.
             if (imageMoveTargetSet_flag)
             {
                 Debug.Log("move");
@@ -385,10 +385,10 @@ public class Image_operate : MonoBehaviour
         
         // The flag and position are captured at end of frame, after the final drag position has
         // been applied.
-        StartCoroutine(test());
+        StartCoroutine(SetImageMoveTarget());
     }
 
-    private IEnumerator test()
+    private IEnumerator SetImageMoveTarget()
     {
         yield return new WaitForEndOfFrame();
 

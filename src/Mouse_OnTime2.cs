@@ -29,8 +29,8 @@ public class Mouse_OnTime2 : MonoBehaviour
         Mouse_Time2 += Time.deltaTime;
     }
 
-    public void Change_flag(bool prime)
+    public void Change_flag(bool mouseOver)
     {
-        MouseOver_flag = prime;
+        MouseOver_flag = mouseOver;
     }
 }

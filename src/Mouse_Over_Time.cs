@@ -90,8 +90,8 @@ public class Mouse_Over_Time : MonoBehaviour
         Over = false;
     }
 
-    public void Change_flag(int prime)
+    public void Change_flag(int mouseOverIndex)
     {
-        MouseOver_flag = prime;
+        MouseOver_flag = mouseOverIndex;
     }
 }

@@ -141,19 +141,19 @@ public class PuyoManagement : MonoBehaviour
         float maxtime = 0.6f;
         float len = 45f;
 
-        Vector3 pos = this.transform.eulerAngles;
+        Vector3 angles = this.transform.eulerAngles;
 
         AnimationCurve anim_x = new AnimationCurve(
-            new Keyframe(0, pos.x + -1 * len),
-            new Keyframe(maxtime, pos.x + len)
+            new Keyframe(0, angles.x + -1 * len),
+            new Keyframe(maxtime, angles.x + len)
         );
         AnimationCurve anim_y = new AnimationCurve(
-            new Keyframe(0, pos.y + -1 * len ),
-            new Keyframe(maxtime, pos.y + len)
+            new Keyframe(0, angles.y + -1 * len ),
+            new Keyframe(maxtime, angles.y + len)
         );
         AnimationCurve anim_z = new AnimationCurve(
-            new Keyframe(0, pos.z  + -1 * len),
-            new Keyframe(maxtime, pos.z + len)
+            new Keyframe(0, angles.z  + -1 * len),
+            new Keyframe(maxtime, angles.z + len)
         );
         float time = 0.0f;
         int sign = 1;
