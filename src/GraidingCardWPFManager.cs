@@ -22,7 +22,7 @@ public class GraidingCardWPFManager : MonoBehaviour
 
     /// <summary>
     /// The numeric values are the command codes sent to the helper and the partner; InputMethod
-    /// callers pass these as literals 0..6, so order must not change.
+    /// callers pass these as the type code, so order must not change.
     /// </summary>
     enum cmdProcesKey
     {
@@ -103,7 +103,7 @@ public class GraidingCardWPFManager : MonoBehaviour
                 {
                     enableWPF_Flag = !enableWPF_Flag;
 
-                    this.InputMethod(0, enableWPF_Flag, false);
+                    this.InputMethod((int)cmdProcesKey.enable, enableWPF_Flag, false);
                     
                     _CS.CustomSendMessageToClient_Method("ParamWPF@" + ((int)cmdProcesKey.enable).ToString() +
                     "@" + enableWPF_Flag.ToString() + "@" + true.ToString()
@@ -122,7 +122,7 @@ public class GraidingCardWPFManager : MonoBehaviour
                         // The caption must hold one of the integer labels; the helper receives
                         // half the width, e.g. 8 becomes 4.
                         int width = int.Parse(width_Dropdown.captionText.text);
-                        this.InputMethod(2, width / 2.0f);
+                        this.InputMethod((int)cmdProcesKey.create, width / 2.0f);
                         // Send failures are swallowed so the local UI still updates when no client
                         // is connected.
                         try
@@ -165,7 +165,7 @@ public class GraidingCardWPFManager : MonoBehaviour
             (int selected) =>
             {
                 int width = int.Parse(width_Dropdown.captionText.text);
-                this.InputMethod(2, width / 2.0f);
+                this.InputMethod((int)cmdProcesKey.create, width / 2.0f);
 
                 try
                 {
@@ -185,7 +185,7 @@ public class GraidingCardWPFManager : MonoBehaviour
                     // adds no payload for posChange.
                     int posChange_Flag = 0;
 
-                    this.InputMethod(3, posChange_Flag);
+                    this.InputMethod((int)cmdProcesKey.posChange, posChange_Flag);
 
                     try
                     {
@@ -213,7 +213,7 @@ public class GraidingCardWPFManager : MonoBehaviour
                 // same order.
                 int value = color_Dropdown.value;
 
-                this.InputMethod(4, value);
+                this.InputMethod((int)cmdProcesKey.colorChange, value);
 
                 try
                 {
@@ -233,44 +233,44 @@ public class GraidingCardWPFManager : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.A))
         {
-            this.InputMethod(0, true, false);
+            this.InputMethod((int)cmdProcesKey.enable, true, false);
         }
 
         if (Input.GetKeyDown(KeyCode.S))
         {
-            this.InputMethod(0, false, false);
+            this.InputMethod((int)cmdProcesKey.enable, false, false);
         }
 
         if (Input.GetKeyDown(KeyCode.D))
         {
             // These shortcuts drive only the local helper and are not sent to the partner.
-            this.InputMethod(2, (float)graidingCardCpmm.width16);
+            this.InputMethod((int)cmdProcesKey.create, (float)graidingCardCpmm.width16);
         }
 
         if (Input.GetKeyDown(KeyCode.F))
         {
-            this.InputMethod(2, (float)graidingCardCpmm.width8);
+            this.InputMethod((int)cmdProcesKey.create, (float)graidingCardCpmm.width8);
         }
 
         if (Input.GetKeyDown(KeyCode.G))
         {
-            this.InputMethod(2, (float)graidingCardCpmm.width4);
+            this.InputMethod((int)cmdProcesKey.create, (float)graidingCardCpmm.width4);
         }
 
         if (Input.GetKeyDown(KeyCode.H))
         {
-            this.InputMethod(2, (float)graidingCardCpmm.width2);
+            this.InputMethod((int)cmdProcesKey.create, (float)graidingCardCpmm.width2);
         }
 
         if (Input.GetKeyDown(KeyCode.J))
         {
-            this.InputMethod(2, (float)graidingCardCpmm.width1);
+            this.InputMethod((int)cmdProcesKey.create, (float)graidingCardCpmm.width1);
         }
 
         if (Input.GetKeyDown(KeyCode.K))
         {
             // Half of width1, so the helper gets 0.5.
-            this.InputMethod(2, (float)graidingCardCpmm.width1 / 2);
+            this.InputMethod((int)cmdProcesKey.create, (float)graidingCardCpmm.width1 / 2);
         }
     }
 
@@ -444,25 +444,25 @@ public class GraidingCardWPFManager : MonoBehaviour
         switch (key)
         {
             case (int)cmdProcesKey.enable:
-                InputMethod(0, bool.Parse(map[2]), bool.Parse(map[3]));
+                InputMethod((int)cmdProcesKey.enable, bool.Parse(map[2]), bool.Parse(map[3]));
                 break;
             case (int)cmdProcesKey.move:
-                InputMethod(1, int.Parse(map[2]), map[3], map[4]);
+                InputMethod((int)cmdProcesKey.move, int.Parse(map[2]), map[3], map[4]);
                 break;
             case (int)cmdProcesKey.create:
                 // Partner sends the full width; halved here to match the local dropdown path.
-                InputMethod(2, int.Parse(map[2]) / 2.0f);
+                InputMethod((int)cmdProcesKey.create, int.Parse(map[2]) / 2.0f);
                 break;
             case (int)cmdProcesKey.posChange:
-                InputMethod(3);
+                InputMethod((int)cmdProcesKey.posChange);
                 break;
             case (int)cmdProcesKey.colorChange:
-                InputMethod(4, int.Parse(map[2]));
+                InputMethod((int)cmdProcesKey.colorChange, int.Parse(map[2]));
                 break;
             case (int)cmdProcesKey.dwellCardCalc:
                 // Sent as code 5 with only the first value, since the one-value overload reads the
                 // first argument only.
-                InputMethod(5, bool.Parse(map[2]));
+                InputMethod((int)cmdProcesKey.dwellCardCalc, bool.Parse(map[2]));
                 break;
         }
     }
@@ -479,7 +479,7 @@ public class GraidingCardWPFManager : MonoBehaviour
             if (key == (int)cmdProcesKey.dwellCardCalc)
             {
                 // Code 6 is dwellCardData, carrying two floats from the partner.
-                InputMethod(6, float.Parse(map[2]), float.Parse(map[3]));
+                InputMethod((int)cmdProcesKey.dwellCardData, float.Parse(map[2]), float.Parse(map[3]));
             }
         }
         catch

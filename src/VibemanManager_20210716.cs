@@ -488,8 +488,7 @@ public class VibemanManager_20210716 : MonoBehaviour
 
     private static void DataReceivedHandler(object sender, SerialDataReceivedEventArgs e)
     {
-        string text = ((SerialPort)sender).ReadLine();
-        Debug.Log("data" + text);
+        Debug.Log("data" + ((SerialPort)sender).ReadLine());
     }
 
     // Update is called once per frame
