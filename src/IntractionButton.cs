@@ -25,7 +25,7 @@ public class IntractionButton : EventTrigger
     public BoxCollider2D cli_col { get; set; }
     private Button _btn;
     private Image _backgroundimg, _img;
-    private TextMeshProUGUI _text, _text2;
+    private TextMeshProUGUI _text, _audioNameText;
 
     private static KeyManager_Game _KMG;
     private static IntractionManager _IM;
@@ -81,7 +81,7 @@ public class IntractionButton : EventTrigger
             _backgroundimg = GetComponentsInChildren<Image>()[1];
             _img = GetComponentsInChildren<Image>()[2];
             _text = GetComponentsInChildren<TextMeshProUGUI>()[0];
-            _text2 = GetComponentsInChildren<TextMeshProUGUI>()[1];
+            _audioNameText = GetComponentsInChildren<TextMeshProUGUI>()[1];
 
         StartCoroutine(InitProfile());
         }
@@ -323,10 +323,10 @@ public class IntractionButton : EventTrigger
     public void ChangeAudioName(string _name)
     {
         // Looked up again if missing, so this can be called before Awake has run.
-        if(_text2 == null)
+        if(_audioNameText == null)
         {
-            _text2 = GetComponentsInChildren<TextMeshProUGUI>()[1];
+            _audioNameText = GetComponentsInChildren<TextMeshProUGUI>()[1];
         }
-        _text2.text = _name;
+        _audioNameText.text = _name;
     }
 }

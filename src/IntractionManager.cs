@@ -167,32 +167,32 @@ public class IntractionManager : MonoBehaviour
 
         
 
-        List<String> d = new List<string>();
+        List<String> intractionNames = new List<string>();
 
 
 
 
-        d.Add("FireWorks");
+        intractionNames.Add("FireWorks");
 
 
-        d.Add("Fire");
+        intractionNames.Add("Fire");
 
 
-        d.Add("WavePattern");
+        intractionNames.Add("WavePattern");
 
 
-        d.Add("Star");
-        d.Add("Puyo:Move up");
+        intractionNames.Add("Star");
+        intractionNames.Add("Puyo:Move up");
 
 
-        d.Add("Puyo:Move Down");
+        intractionNames.Add("Puyo:Move Down");
 
 
-        d.Add("Puyo:Move Left");
+        intractionNames.Add("Puyo:Move Left");
 
 
-        d.Add("Puyo:Move Right");
-        UserIntractionData_List = d;
+        intractionNames.Add("Puyo:Move Right");
+        UserIntractionData_List = intractionNames;
 
         yield return StartCoroutine(LoadUserResourcesData_CoroutineImage());
 
@@ -237,7 +237,7 @@ public class IntractionManager : MonoBehaviour
 
                 // Each file is awaited in turn, so UserAudioData_List order follows enumeration
                 // order and only successful loads are kept.
-                yield return StartCoroutine(cor_test(_audioData.Name, _audioData.Name.Split('.')[0]));
+                yield return StartCoroutine(LoadUserAudio(_audioData.Name, _audioData.Name.Split('.')[0]));
 
             }
             
@@ -245,7 +245,7 @@ public class IntractionManager : MonoBehaviour
         yield return null;
     }
 
-    IEnumerator cor_test(string audioPath,string name)
+    IEnumerator LoadUserAudio(string audioPath,string name)
     {
         // Compares case-sensitively, so only lowercase "mp3" is converted.
         if(audioPath.Split('.')[1]=="mp3" )
@@ -398,7 +398,7 @@ public class IntractionManager : MonoBehaviour
             for (int h = 0; h < obj_h; h++)
             {
                 int num = h;
-                int num2 = h + w * obj_h;
+                int dropdownIndex = h + w * obj_h;
                 // Equals w because h < obj_h; it picks the column's option list and the name_datas
                 // key.
                 int _case = (h + w * obj_h) / obj_h;
@@ -432,7 +432,7 @@ public class IntractionManager : MonoBehaviour
                 }
 
                 {
-                    string _v = SaveGame.Load<string>(IntractionManagementDropdownValue_SavePath + num2.ToString(), "None");
+                    string _v = SaveGame.Load<string>(IntractionManagementDropdownValue_SavePath + dropdownIndex.ToString(), "None");
                     Debug.Log("_v::" + _v);
 
                     // The saved value is the caption text, so it is matched by name, not index.
@@ -454,12 +454,12 @@ public class IntractionManager : MonoBehaviour
                                 drp.value = num + 1;
                                 // The caption text is stored, as IntractionManagement_DrpdownValueChange
                                 // stores it once buttons exist.
-                                SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + num2.ToString(), drp.captionText.text);
+                                SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + dropdownIndex.ToString(), drp.captionText.text);
                             }
                             else
                             {
                                 drp.value = 0;
-                                SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + num2.ToString(), "None");
+                                SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + dropdownIndex.ToString(), "None");
                             }
                         }
                     }
@@ -468,29 +468,29 @@ public class IntractionManager : MonoBehaviour
                         if (num + 1 < drp.options.Count)
                         {
                             drp.value = num + 1;
-                            SaveGame.Save<TMP_Text>(IntractionManagementDropdownValue_SavePath + num2.ToString(), drp.captionText);
+                            SaveGame.Save<TMP_Text>(IntractionManagementDropdownValue_SavePath + dropdownIndex.ToString(), drp.captionText);
                         }
                         else
                         {
                             drp.value = 0;
-                            SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + num2.ToString(), "None");
+                            SaveGame.Save<string>(IntractionManagementDropdownValue_SavePath + dropdownIndex.ToString(), "None");
                         }
                     }
 
                 }
 
-                // num2 and _case are per-iteration locals, so each listener keeps its own slot.
+                // dropdownIndex and _case are per-iteration locals, so each listener keeps its own slot.
                 // The loop variables h and w would be shared across closures.
                 drp.onValueChanged.AddListener((_int) =>
                 {
-                    IntractionManagement_DrpdownValueChange(num2, drp.value);
+                    IntractionManagement_DrpdownValueChange(dropdownIndex, drp.value);
 
                     // Only the host sends; a client that applies a mirrored value would otherwise
                     // echo it back.
                     if (!_CC.m_clientFlag)
                     {
                         //サーバー
-                        string s = "DropDown" + wordSepChar + _case.ToString() + wordSepChar + num2.ToString() + wordSepChar + drp.value.ToString() + wordSepChar + blockSepChar.ToString();
+                        string s = "DropDown" + wordSepChar + _case.ToString() + wordSepChar + dropdownIndex.ToString() + wordSepChar + drp.value.ToString() + wordSepChar + blockSepChar.ToString();
                         _CS.CustomSendMessageToClient_Method(s);
                     }
 
@@ -547,10 +547,10 @@ public class IntractionManager : MonoBehaviour
 
                 _sound.ChangeImage(defaultSound_Sprite);
 
-                string val = IntractionManagementDropdown_List[num].captionText.text;
+                string caption = IntractionManagementDropdown_List[num].captionText.text;
 
 
-                if (val.Length >= 3)
+                if (caption.Length >= 3)
                 {
                     // The button label is the first three characters of the caption, or all of it
                     // if shorter.
@@ -558,7 +558,7 @@ public class IntractionManager : MonoBehaviour
                 }
                 else
                 {
-                    _sound.ChangeAudioName(IntractionManagementDropdown_List[num].captionText.text.Substring(0, val.Length));
+                    _sound.ChangeAudioName(IntractionManagementDropdown_List[num].captionText.text.Substring(0, caption.Length));
                 }
                 break;
 
@@ -679,8 +679,8 @@ public class IntractionManager : MonoBehaviour
                     _obj.GetComponent<Button>().onClick.AddListener( ()=> 
                     {
                         // Reverses the layout mapping: button num 7 is row 2, column 1, which is
-                        // dropdown 1*10+2 = 12. The 10 must stay equal to obj_h.
-                        AudioClipParticleNumber_Int = IntractionManagementDropdown_List[(num % 3) * 10 + (num / 3)].value-1;
+                        // dropdown 1*10+2 = 12. Here 10 is obj_h.
+                        AudioClipParticleNumber_Int = IntractionManagementDropdown_List[(num % 3) * obj_h + (num / 3)].value-1;
                         selectSE.Play();
                     });
                 }
@@ -689,7 +689,7 @@ public class IntractionManager : MonoBehaviour
                     //動作
                     _obj.GetComponent<Button>().onClick.AddListener(() =>
                     {
-                        IntractionParticleNumber_Int = IntractionManagementDropdown_List[(num % 3) * 10 + (num / 3)].value - 1;
+                        IntractionParticleNumber_Int = IntractionManagementDropdown_List[(num % 3) * obj_h + (num / 3)].value - 1;
                         selectSE.Play();
                         Debug.Log("IntractionParticleNumber_Int::" + IntractionParticleNumber_Int);
 
@@ -902,7 +902,7 @@ public class IntractionManager : MonoBehaviour
             yield return particle_pos;
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +blockSepChar.ToString();
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -919,7 +919,7 @@ public class IntractionManager : MonoBehaviour
             particle.Play();
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +blockSepChar.ToString();
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -934,7 +934,7 @@ public class IntractionManager : MonoBehaviour
             particle.Play();
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +blockSepChar.ToString();
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -950,7 +950,7 @@ public class IntractionManager : MonoBehaviour
 
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +blockSepChar.ToString();
             _CS.CustomSendMessageToClient_Method(s);
 
         }
@@ -976,7 +976,7 @@ public class IntractionManager : MonoBehaviour
 
 
             //サーバー
-            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +"#";
+            string s = tag + wordSepChar + particle_pos.x.ToString(CultureInfo.InvariantCulture) + wordSepChar + particle_pos.y.ToString(CultureInfo.InvariantCulture) + wordSepChar +blockSepChar.ToString();
             _CS.CustomSendMessageToClient_Method(s);
 
             StartCoroutine(particle.GetComponent<PuyoManagement>().MoveIntraction_Position(_case));
@@ -1184,10 +1184,10 @@ public class IntractionManager : MonoBehaviour
     }
     #endregion
     #endregion
-    public void ChangeCanvasState(bool which)
+    public void ChangeCanvasState(bool open)
     {
-        IntractionManagement_Canvas.enabled = which;
-        IntractionManagementCanvasOpen_Flag = which;
+        IntractionManagement_Canvas.enabled = open;
+        IntractionManagementCanvasOpen_Flag = open;
     }
     public IEnumerator WriteCSVFile()
     {
