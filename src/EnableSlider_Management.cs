@@ -13,7 +13,7 @@ public class EnableSlider_Management : MonoBehaviour
     private TextMeshProUGUI enable_Txt;
 
     public int value { get; private set; }
-    private string name = "";
+    private string saveKey = "";
 
     private void Start()
     {
@@ -28,7 +28,7 @@ public class EnableSlider_Management : MonoBehaviour
     /// </summary>
     public void Slider_Init(string name)
     {
-        this.name = name;
+        this.saveKey = name;
         
         value = 1;
         enable_Slider.value = value;
@@ -54,7 +54,7 @@ public class EnableSlider_Management : MonoBehaviour
 
         value = (int)enable_Slider.value;
         // Saved under the name given to Slider_Init; it is empty if Slider_Init was never called.
-        SaveGame.Save(name,value);
+        SaveGame.Save(saveKey,value);
         Debug.Log("Enable slider Value Change");
 
 
