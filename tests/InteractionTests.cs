@@ -25,6 +25,13 @@ public class InteractionTests : IDisposable
         return app;
     }
 
+    /// <summary>
+    /// Pictures are read in the background and a button filled before its picture is read stays
+    /// empty (a slow machine loses that race), so the first picture button's slot is set again.
+    /// </summary>
+    static void ChooseFirstPictureAgain(App app) =>
+        app.Type("click Interaction_Setup_Open", "select Slot_Dropdown#21 None", "select Slot_Dropdown#21 Apple", "click Interaction_Setup_Close", "wait 0.5");
+
     [Fact]
     public void SetupListsTheResourcesKeepsChoicesAndMirrorsThem()
     {
@@ -57,7 +64,9 @@ public class InteractionTests : IDisposable
     {
         App observer = WithResources(), player = WithResources();
         var (o, p) = LinkTests.Link(observer.Folder, player.Folder);
-        o.Type("wait 3", "click Interaction_Button(Clone)#2", "mouse 1200 700", "click", "wait 0.5");
+        o.Type("wait 3");
+        ChooseFirstPictureAgain(o);
+        o.Type("click Interaction_Button(Clone)#2", "mouse 1200 700", "click", "wait 0.5");
         string fireworks = Regex.Match(o.Show("Fireworks(Clone)"), @"position=\(\S+ \S+ \S+\)").Value;
         Assert.NotEqual("", fireworks);
         p.Type("wait 1");
@@ -93,7 +102,9 @@ public class InteractionTests : IDisposable
     public void ImageTraceDrawsEachPathAndRecordsIt()
     {
         App app = WithResources().Start();
-        app.Type("wait 1", "click Licence_Yes", "click Someone_Button", "wait 4", "click Interaction_Button(Clone)#3", "wait 0.5",
+        app.Type("wait 1", "click Licence_Yes", "click Someone_Button", "wait 4");
+        ChooseFirstPictureAgain(app);
+        app.Type("click Interaction_Button(Clone)#3", "wait 0.5",
             "mouse 960 540", "down ServerImageObject(Clone)_0", "mouse 1400 300", "wait 0.5", "mouse 1000 800", "wait 0.5", "up", "toggle ImageTrace_Toggle on", "wait 2");
         string trace = app.Show("ImageTrace_Canvas");
         Assert.Contains("ImageTrace_Canvas/TraceLine(Clone)", trace);
